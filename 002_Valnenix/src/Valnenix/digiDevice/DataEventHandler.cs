@@ -1,0 +1,7 @@
+namespace Valnenix.digiDevice
+{
+    /// <summary>
+    /// Follows the .NET event pattern: sender plus an event data object.
+    /// </summary>
+    public delegate void DataEventHandler(object sender, DataEventArgs e);
+}

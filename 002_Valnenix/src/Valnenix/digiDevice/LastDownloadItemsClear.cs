@@ -1,0 +1,7 @@
+namespace Valnenix.digiDevice
+{
+    /// <summary>
+    /// Callback with no arguments and no result.
+    /// </summary>
+    internal delegate void LastDownloadItemsClear();
+}

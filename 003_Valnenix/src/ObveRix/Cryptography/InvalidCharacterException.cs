@@ -1,0 +1,5 @@
+namespace ObveRix.Cryptography {
+    internal class InvalidCharacterException : System.ArgumentException {
+        public InvalidCharacterException() { }
+    }
+}
