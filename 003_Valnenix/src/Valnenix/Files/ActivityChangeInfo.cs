@@ -28,7 +28,7 @@ namespace Valnenix.Files
             }
             else
             {
-                drivingStatus = ((info[0] & 0x40) == 0x40) ? DrivingStatus.CrewWithStatus : DrivingStatus.SingleWithStatus;
+                drivingStatus = ((info[0] & 0x40) == 0x40) ? DrivingStatus.Known : DrivingStatus.Unknown;
             }
             activity = (Activity)((info[0] & 0x18) >> 3);
             // For example, 0x0A 0x3C masks to 0x23C, which is 572 minutes, giving 09:32 on the

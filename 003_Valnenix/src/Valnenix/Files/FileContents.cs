@@ -49,7 +49,7 @@ namespace Valnenix.Files
 
     }
 
-    internal class FileContentsEnumerator : System.Collections.IEnumerator
+    internal class FileContentsEnumerator : global::System.Collections.IEnumerator
     {
         int index = -1;
         FileContent currentElement = null;
@@ -60,7 +60,7 @@ namespace Valnenix.Files
             this.collection = collection;
         }
 
-        object System.Collections.IEnumerator.Current
+        object global::System.Collections.IEnumerator.Current
         {
             get
             {
@@ -74,7 +74,7 @@ namespace Valnenix.Files
             {
                 if ((index == -1) || (index >= collection.Count))
                 {
-                    throw new System.IndexOutOfRangeException("Enumerator not started.");
+                    throw new global::System.IndexOutOfRangeException("Enumerator not started.");
                 }
                 else
                 {

@@ -463,9 +463,9 @@ namespace Valnenix.Files
                             this.Technical = true;
                             break;
                         default:
-                            if (TREP.Substring(1, 1) == "76")
+                            if (TREP.Substring(0, 2) == "76")
                             {
-                                int t = Convert.ToInt32(TREP.Substring(2, 1));
+                                int t = Convert.ToInt32(TREP.Substring(2, 2), 16);
                                 if (!TREPs.Contains(t))
                                 {
                                     TREPs.Add(new TREP(t, ptr - 2));
@@ -484,7 +484,7 @@ namespace Valnenix.Files
             catch (Exception e)
             {
                 // The message includes the tag being read when the failure happened.
-                ApplicationException e2 = new ApplicationException(String.Format(Properties.Resources.VehicleUnitParseException, TREP), e);
+                ApplicationException e2 = new ApplicationException(String.Format(Properties.Resources.VehicleUnitParseException, e.GetType().Name, TREP), e);
                 FileParseException = new ReadFileException(Properties.Resources.VehicleUnitReadFileException, e2);
                 IsFileParseSuccessful = false;
             }

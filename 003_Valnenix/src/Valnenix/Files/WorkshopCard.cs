@@ -438,7 +438,7 @@ namespace Valnenix.Files
                 string descriptiveMsg = string.Format(Valnenix.Files.Properties.Resources.DriverCardParseException, hexLabel, decimalLabel);
                 ApplicationException innerEx = new ApplicationException(descriptiveMsg, ex);
 
-                FileParseException fileEx = new ReadFileException(
+                Exception fileEx = new ReadFileException(
                     Valnenix.Files.Properties.Resources.DriverCardReadFileException,
                     innerEx
                 );
