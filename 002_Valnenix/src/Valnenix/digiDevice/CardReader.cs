@@ -321,8 +321,8 @@ namespace Valnenix.digiDevice
             TachographFile tachofile = new TachographFile(filename);
             Types type = tachofile.Type;
             switch (type) {
-                case Types.Firmware:
-                    Firmware firmware = tachofile.Firmware;
+                case Types.UpgradeFirmware:
+                    Valnenix.Files.Firmware firmware = tachofile.Firmware;
                     if (!firmware.IsChecksumCorrect()) {
                         // invalid checksum
                         throw new FirmwareFileException(Properties.Resources.FirmwareFileNotRecognised);
@@ -418,7 +418,7 @@ namespace Valnenix.digiDevice
                 return card.GetTachographCardType();
             } catch {
                 // no information available
-                return EquipmentType.Unknown;
+                return EquipmentType.Reserved;
             } finally {
                 connection.RequestTimeout = connection.DefaultRequestTimeout;
             }

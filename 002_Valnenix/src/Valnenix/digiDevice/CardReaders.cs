@@ -1,11 +1,11 @@
 namespace Valnenix.digiDevice
 {
     using ObveRix.Utilities;
-    using System;
-    using System.Collections;
-    using System.Collections.Specialized;
-    using System.Threading;
-    using System.Windows.Forms;
+    using global::System;
+    using global::System.Collections;
+    using global::System.Collections.Specialized;
+    using global::System.Threading;
+    using global::System.Windows.Forms;
 
     /// <summary>
     /// Initialization of connection detection.
@@ -39,8 +39,8 @@ namespace Valnenix.digiDevice
 
             // The timer is declared before it is assigned so the callback can dispose it; a due
             // time of one second with period -1 makes it fire once, off the constructor's thread.
-            System.Threading.Timer initial = null;
-            initial = new System.Threading.Timer(new TimerCallback(state =>
+            global::System.Threading.Timer initial = null;
+            initial = new global::System.Threading.Timer(new TimerCallback(state =>
             {
                 initial.Dispose();
                 DetectConnections();
@@ -296,7 +296,7 @@ namespace Valnenix.digiDevice
                 collection.Keys.CopyTo(this.keys, 0);
             }
             #region IEnumerator
-            object System.Collections.IEnumerator.Current
+            object global::System.Collections.IEnumerator.Current
             {
                 get
                 {

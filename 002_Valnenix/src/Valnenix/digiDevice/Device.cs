@@ -202,7 +202,7 @@ namespace Valnenix.digiDevice
             byte[] data = connection.ExecuteCommand(Protocol.FileInfo(fileID));
             // Only the low 4 bits of the first file-info byte hold the file type. A restore is
             // started only from a file whose type is firmware.
-            if ((data[0] & 0xF) == (byte)Types.firmware)
+            if ((data[0] & 0xF) == (byte)Types.UpgradeFirmware)
             {
                 connection.ExecuteCommand(Protocol.Restore(fileID));
             }
@@ -280,8 +280,8 @@ namespace Valnenix.digiDevice
                                 file_id, data[0], ByteArray.ToUInt24(data, 1), ByteArray.ToTimeReal(data, 4), ByteArray.Subbyte(data, 8, 56));
                             // Only driver-activity and workshop-technical files without the
                             // archived status bit count towards requiresArchiving.
-                            if (((byte)item.Status & (byte)Status.archived) != (byte)Status.archived &&
-                                (item.Type == Types.driverActivity || item.Type == Types.workshopTechnical))
+                            if (((byte)item.Status & (byte)Status.Archived) != (byte)Status.Archived &&
+                                (item.Type == Types.DriverCard || item.Type == Types.VehicleUnit))
                                 requiresArchiving++;
                             retval.Add(item);
                         }
@@ -480,9 +480,9 @@ namespace Valnenix.digiDevice
 
             // A firmware file is checked before any device memory is touched. If the checksum is
             // bad or the file does not match the serial number, nothing is created on the device.
-            if (type == Types.firmware)
+            if (type == Types.UpgradeFirmware)
             {
-                Firmware firmware = file.Firmware;
+                Valnenix.Files.Firmware firmware = file.Firmware;
                 if (!firmware.IsChecksumCorrect()) throw new FirmwareFileException(Properties.Resources.FirmwareFileNotRecognised);
                 if (!firmware.IsUpgradeAllowed(this.Identity.SerialNumber))
                 {
@@ -491,7 +491,7 @@ namespace Valnenix.digiDevice
                     // instead of firmware.
                     if (firmware.IsPortableAllowed(this.Identity.SerialNumber))
                     {
-                        type = Types.workshopCard;
+                        type = Types.PortableFirmware;
                     }
                     else
                     {

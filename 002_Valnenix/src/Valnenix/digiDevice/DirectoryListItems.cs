@@ -39,14 +39,14 @@ namespace Valnenix.digiDevice
             Encoding encoding = Encoding.GetEncoding("iso-8859-1");
             switch (Type)
             {
-                case Valnenix.Files.Types.Driver:
+                case Valnenix.Files.Types.DriverCard:
                     // Identification comes from bytes 0–15 and the name from the 40 bytes after
                     // them.
                     identification = ByteArray.ToIA5String(name, 0, 16);
                     this.name = encoding.GetString(ByteArray.Subbyte(name, 16, 40)).TrimEnd(new char[] { '\0' });
                     break;
 
-                case Valnenix.Files.Types.Workshop:
+                case Valnenix.Files.Types.VehicleUnit:
 
                     this.name = encoding.GetString(ByteArray.Subbyte(name,0,14)).TrimEnd(new char[] { '\0' });
 
@@ -95,7 +95,7 @@ namespace Valnenix.digiDevice
                     }
                     break;
 
-                 case Valnenix.Files.Types.Firmware:
+                 case Valnenix.Files.Types.UpgradeFirmware:
                  case Valnenix.Files.Types.PrivateCompanyCard:
                  case Valnenix.Files.Types.PrivateWorkshopCard:
                     // Byte 0 holds Firmware.Contents flags. The name joins the text fields
@@ -104,7 +104,7 @@ namespace Valnenix.digiDevice
                     this.name = ByteArray.ToIA5String(name, 1, 8) + " " + ByteArray.ToIA5String(name, 9, 16) + " " + ByteArray.ToIA5String(name, 25, 31);
                     break;
 
-                case Valnenix.Files.Types.Config:
+                case Valnenix.Files.Types.Custom:
                     this.name = encoding.GetString(name).TrimEnd(new char[] { '\0' });
                     break;
 
@@ -145,7 +145,7 @@ namespace Valnenix.digiDevice
             {
                 switch (this.Type)
                 {
-                    case Valnenix.Files.Types.Workshop:
+                    case Valnenix.Files.Types.VehicleUnit:
 
                         if (DaysOfActivity == 0)
                             return TREPs;
@@ -157,7 +157,7 @@ namespace Valnenix.digiDevice
                         else
                             return TREPs +  string.Format(" ({0})", DaysOfActivity);
                 
-                    case Valnenix.Files.Types.Firmware:
+                    case Valnenix.Files.Types.UpgradeFirmware:
                     case Valnenix.Files.Types.PrivateCompanyCard:
                         Type t = typeof(Firmware.Contents);
                         ArrayList list = new ArrayList();
@@ -299,22 +299,4 @@ namespace Valnenix.digiDevice
     }
 
     #endregion
-
-    public class LastDownloadItem
-    {
-        public LastDownloadItem(int id, string registration, TimeReal lastDownload)
-        {
-            ID = id;
-            // Trailing padding is removed from the registration.
-            Registration = registration.TrimEnd();
-            LastDownload = lastDownload;
-        }
-
-
-        public int ID { get; private set; }
-
-        public string Registration { get; private set; }
-
-        public TimeReal LastDownload { get; private set; }
-    }
 }

@@ -17,7 +17,7 @@ namespace Valnenix.digiDevice
 
             // Group letter is 'A' plus the ID, so ID 0 gives "A" and ID 2 gives "C". IDs of 26 and
             // above go past 'Z'.
-            this.GroupName = ((char)0x41 + id).ToString();      // "A" + NN.
+            this.GroupName = ((char)(0x41 + id)).ToString();      // "A" + NN.
         }
 
         public string GroupName { get; private set; }

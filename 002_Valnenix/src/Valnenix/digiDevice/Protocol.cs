@@ -5,13 +5,6 @@ using Valnenix.System;
 
 namespace Valnenix.digiDevice
 {
-    delegate void SetConfiguration(byte[] data);
-
-    delegate void LastDownloadItemsAdd(string registration, TimeReal lastDownload);
-    delegate void LastDownloadItemsClear();
-
-    delegate void DownloadLogItemsClear();
-
     internal class Protocol
     {
         /// <summary>
