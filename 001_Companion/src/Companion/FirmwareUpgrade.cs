@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using ObveRix.Utilities;
 using Valnenix.digiDevice;
 using Companion.Properties;
+using Settings = Companion.Properties.Settings;
 
 namespace Companion
 {
@@ -33,12 +34,12 @@ namespace Companion
             Text = ApplicationInfo.Title;
             FontHelper.UseStandardFont(Controls);
 
-            using (Font font = new Font(labelTitle.Font.FontFamily, 14.25f))
+            Font font = new Font(labelTitle.Font.FontFamily, 14.25f);
             {
                 labelTitle.Font = font;
             }
 
-            using (Font font = new Font(labelCaption.Font.FontFamily, 9.25f))
+            font = new Font(labelCaption.Font.FontFamily, 9.25f);
             {
                 labelCaption.Font = font;
                 labelStatus.Font = font;

@@ -9,15 +9,16 @@ using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using Plasmoid.Extensions;
-using Valnenix.ExceptionMessageBox;
+using Valnenix.MessageBox;
 using Valnenix.Files;
 using Valnenix.System;
 using Valnenix.digiDevice;
 using ObveRix.Utilities;
 using Companion.Utilities;
-using FileDlgExtenders;
+using FileDialogExtenders;
 using Companion.Properties;
 using Bit = Valnenix.System.Bit;
+using Settings = Companion.Properties.Settings;
 
 namespace Companion
 {
@@ -87,9 +88,9 @@ namespace Companion
 
             FontHelper.UseStandardFont(this.Controls);
 
-			using (Font font = new Font(this.labelCardReaderName.Font.FontFamily, 14.25f))
+			Font font = new Font(this.labelCardReaderName.Font.FontFamily, 14.25f);
 				this.labelCardReaderName.Font = font;
-			using (Font font = new Font(this.labelDriverCardTitle.Font.FontFamily, 9.25f))
+			font = new Font(this.labelDriverCardTitle.Font.FontFamily, 9.25f);
             {
 				this.labelDriverCardTitle.Font = font;
 				this.labelConfigurationTitle.Font = font;
@@ -175,7 +176,7 @@ namespace Companion
 				{
 					if (this.cardReader != null)
 					{
-						this.cardReader.LEDColor(LEDColor.Amber);
+						this.cardReader.LEDColor(LEDColor.Both);
 
                         if (DateTime.Now > this.readyAt)
 						    this.cardReader.Message(0, 1, 20, 3, Properties.Resources.MessageReady);
@@ -343,7 +344,7 @@ namespace Companion
 
 			if (this.cardReader == null)
 			{
-				if (e.CardReader.Identity.DeviceType==DeviceTypes.DigifobCard)
+				if (e.CardReader.Identity.DeviceType==DeviceTypes.digifob)
 				{
 					this.cardReader = e.CardReader;
 					this.cardReader.DataReceived += new DataEventHandler(CardReader_DataReceived);
@@ -409,7 +410,7 @@ namespace Companion
 
 			DeviceConfiguration deviceConfiguration = this.cardReader.DeviceConfiguration;
 			if (this.comboTimeOffset.SelectedIndex != -1)
-				deviceConfiguration.TimeZone = Convert.ToByte(this.comboTimeOffset.SelectedValue);
+				deviceConfiguration.TimeZone = Convert.ToSByte(this.comboTimeOffset.SelectedValue);
 			deviceConfiguration.POAIsBreak = (Bit)this.checkBoxPOAAsBreak.Checked;
 			int options = (int)deviceConfiguration.ShowOptions;
 			options = this.checkBoxAnalysisInfringements.Checked ? options | 0x01 : options & ~0x01;
@@ -655,7 +656,7 @@ namespace Companion
 		{
 			try
 			{
-				this.cardReader.LEDColor(LEDColor.Yellow);
+				this.cardReader.LEDColor(LEDColor.Both);
 				this.cardReader.Message(0, 1, 20, 3, Resources.MessageReading);
 				
 				byte[] driverCardContents = this.cardReader.GetTachographCardContents();
@@ -677,7 +678,7 @@ namespace Companion
 		{
 			try
 			{
-				this.cardReader.LEDColor(LEDColor.Yellow);
+				this.cardReader.LEDColor(LEDColor.Both);
 				this.cardReader.Message(0, 1, 20, 3, Resources.MessageReading);
 				
 				byte[] workshopCardContents = this.cardReader.GetTachographCardContents();
