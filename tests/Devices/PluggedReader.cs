@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Threading;
 using Valnenix.digiDevice;
 using Xunit;
 
@@ -76,6 +77,9 @@ namespace Valnenix.Tests
             {
                 if (Reader != null)
                     NextDisconnected();
+                // The scan that reported the removal is still running, and a device message that
+                // arrives during a scan is dropped (GAPS §7): give it time to end before another plug.
+                Thread.Sleep(500);
             }
             finally
             {
