@@ -8,7 +8,8 @@ namespace ObveRix.Utilities
     /// <summary>
     /// Hidden top-level window on a thread of its own with its own message loop, so that
     /// broadcasts such as WM_DEVICECHANGE, which reach only top-level windows, arrive without a
-    /// form. The window is created when WindowHandle or WatchMessage is first used.
+    /// form. The window is created when WindowHandle or WatchMessage is first used; when that is on a Windows Forms
+    /// thread, the window stays on that thread.
     /// </summary>
     internal static class MessageEvents
     {
@@ -53,6 +54,16 @@ namespace ObveRix.Utilities
             {
                 if (window != null)
                     return;
+
+                // On a Windows Forms thread the window shares that thread's message loop: Mono's X11 driver hangs when a
+                // second thread pumps messages beside it (a scrolling text box waits for an X event the other takes).
+                if (SynchronizationContext.Current is WindowsFormsSynchronizationContext)
+                {
+                    MessageWindow uiWindow = new MessageWindow();
+                    uiWindow.CreateHandle(new CreateParams { Caption = "" });
+                    window = uiWindow;
+                    return;
+                }
 
                 using (ManualResetEvent created = new ManualResetEvent(false))
                 {
