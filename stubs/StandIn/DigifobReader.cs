@@ -23,7 +23,7 @@ using System.Text;
 
 namespace StandIn
 {
-    internal sealed class DigifobReader : IFrameDevice
+    internal sealed class DigifobReader : FrameDevice
     {
         private static readonly string[] LedNames = { "Off", "Green", "Red", "Both", "Auto" };
 
@@ -36,7 +36,6 @@ namespace StandIn
 
         private byte[] upload;              // the page buffer FD writes into
         private byte[] firmwareImage;       // taken by CF
-        private byte[] languagesImage;      // taken by CC 06
 
         private TachographCardImage card;
 
@@ -49,31 +48,7 @@ namespace StandIn
             sections[0x06] = new byte[] { 0x01, 0x02, 0x20 };
         }
 
-        public bool RestartPending { get; set; }
-
-        public byte[] FirmwareImage { get { return firmwareImage; } }
-
-        public byte[] LanguagesImage { get { return languagesImage; } }
-
-        public byte[] Process(byte[] frame)
-        {
-            byte ins;
-            byte[] data;
-            byte[] error = Frames.Parse(frame, out ins, out data);
-            if (error != null)
-                return error;
-
-            try {
-                return Execute(ins, data);
-            } catch (IOException) {
-                // the card image could not be read or written
-                return Frames.Failure();
-            } catch (UnauthorizedAccessException) {
-                return Frames.Failure();
-            }
-        }
-
-        private byte[] Execute(byte ins, byte[] data)
+        protected override byte[] Execute(byte ins, byte[] data)
         {
             switch (ins) {
                 case 0xAA:
@@ -149,8 +124,7 @@ namespace StandIn
             } else if (id == 0x06) {
                 if (value.Length < 3)
                     return Frames.Failure();
-                languagesImage = upload;
-                upload = null;
+                upload = null;      // the languages part is taken
             }
             sections[id] = value;
             return Frames.Ok();

@@ -33,7 +33,7 @@ using System.Text;
 
 namespace StandIn
 {
-    internal sealed class DownloadDevice : IFrameDevice
+    internal sealed class DownloadDevice : FrameDevice
     {
         private const int Capacity = 200;       // blocks 1..200
         private const int InfoSize = 64;
@@ -45,7 +45,6 @@ namespace StandIn
         private readonly string folder;
         private readonly Dictionary<int, byte[]> sections = new Dictionary<int, byte[]>();
         private byte[] firmwareVersion = { 0x02, 0x05, 0x61 };      // 2.05a
-        private string displayText = "";
 
         public DownloadDevice(string serial, string folder)
         {
@@ -76,28 +75,7 @@ namespace StandIn
                     sections[(s << 8) | i] = new byte[64];      // Wi-Fi slots: server, LAN, proxy, Wi-Fi
         }
 
-        public bool RestartPending { get; set; }
-
-        public string DisplayText { get { return displayText; } }
-
-        public byte[] Process(byte[] frame)
-        {
-            byte ins;
-            byte[] data;
-            byte[] error = Frames.Parse(frame, out ins, out data);
-            if (error != null)
-                return error;
-
-            try {
-                return Execute(ins, data);
-            } catch (IOException) {
-                return Frames.Failure();
-            } catch (UnauthorizedAccessException) {
-                return Frames.Failure();
-            }
-        }
-
-        private byte[] Execute(byte ins, byte[] data)
+        protected override byte[] Execute(byte ins, byte[] data)
         {
             switch (ins) {
                 case 0xAA:
@@ -186,7 +164,6 @@ namespace StandIn
                 case 0xDC:
                     if (data.Length < 5)
                         return Frames.Failure();
-                    displayText = Frames.Text(data, 5, data.Length - 5);
                     return Frames.Ok();
                 default:
                     return Frames.NotRecognised();
