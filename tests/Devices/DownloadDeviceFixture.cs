@@ -105,7 +105,10 @@ namespace Valnenix.Tests
 
         public void Dispose()
         {
-            // ~Devices waits for its workers to report completion, which never comes once the test domain is unloaded.
+            // The workers stop before the device goes: a worker left polling the port would open whichever stand-in
+            // device gets the same pseudo-terminal next. ~Devices would wait for workers again when the test domain
+            // is unloaded, where they never report completion.
+            DeviceManager.Devices.Close();
             GC.SuppressFinalize(DeviceManager.Devices);
             process.Kill();
             process.WaitForExit();
