@@ -179,6 +179,18 @@ namespace Valnenix.Tests
             }
         }
 
+        [Fact]
+        public void ReadsTheCardThroughAPcscReader()
+        {
+            using (var plug = new PluggedReader("pcsc-Card tests reader", FullCard(false)))
+            {
+                Assert.Equal(CardReaderType.PCSC, plug.Reader.CardReaderType);
+                Assert.Equal("Card tests reader", plug.Reader.Name);
+                Assert.Equal(CardType.DriverCard, plug.Reader.GetTachographCardType());
+                Assert.Equal(FullCard(false), plug.Reader.GetTachographCardContents());
+            }
+        }
+
         /// <summary>A connection whose "device" replies with the frame it is given.</summary>
         sealed class CannedConnection : ConnectionBase
         {

@@ -8,7 +8,7 @@ using Xunit;
 namespace Valnenix.Tests
 {
     /// <summary>
-    /// A stand-in reader plugged through STANDIN_DIR (an entry digifob-serial holding the path of a card
+    /// A stand-in reader plugged through STANDIN_DIR (an entry digifob-serial or pcsc-name holding the path of a card
     /// image, or empty), seen through DeviceManager.CardReaders. Dispose unplugs it and waits for CardReaderDisconnected.
     /// </summary>
     internal sealed class PluggedReader : IDisposable

@@ -111,7 +111,7 @@ namespace ObveRix.Utilities
                 int pcchReaders = 0;
                 // The first call only reports the needed length in characters; the second fills
                 // the buffer of that size.
-                int lastError = SCardListReaders(tempContext, "", mszReaders, ref pcchReaders);
+                int lastError = SCardListReaders(tempContext, "", null, ref pcchReaders);
                 if (lastError == 0)
                 {
                     // Entries are NUL-separated; empty or whitespace-only pieces, including the
