@@ -51,15 +51,11 @@ namespace Valnenix.Tests
             return sent;
         }
 
-        // Waits for the device on the pseudo-terminal to drop the link and come back as a new Device, then for that
-        // one's poll to be answered (after a failed poll Devices makes the Device before the device answers again).
+        // Waits for the device on the pseudo-terminal to drop the link and come back as a new Device; Devices hands it
+        // out only after it answered, so its first command is answered too.
         Device Restarted(Device before)
         {
-            Device after = DownloadDeviceFixture.Wait(() => { Device d = DeviceManager.Devices[fixture.Port]; return d != before ? d : null; }, "restart");
-            var answered = new List<byte[]>();
-            after.DataReceived += (s, e) => { lock (answered) answered.Add(e.Data); };
-            DownloadDeviceFixture.Wait(() => { lock (answered) return answered.FirstOrDefault(); }, "answer");
-            return after;
+            return DownloadDeviceFixture.Wait(() => { Device d = DeviceManager.Devices[fixture.Port]; return d != before ? d : null; }, "restart");
         }
 
         [Fact]

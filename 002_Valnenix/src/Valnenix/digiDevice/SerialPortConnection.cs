@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.IO.Ports;
 using System.Threading;
 using Valnenix.System;
@@ -59,6 +60,9 @@ namespace Valnenix.digiDevice
 
         public override byte[] ExecuteCommand(byte[] data)
         {
+            if (serialPort == null || !serialPort.IsOpen)
+                throw new SendFailureException(new IOException());
+
             lock (commandLock)
             {
                 LastCommandTime = DateTime.Now;
