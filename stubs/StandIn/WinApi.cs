@@ -420,6 +420,12 @@ namespace StandIn
             return unchecked((int)code);
         }
 
+        private static int CommError(Exception ex)
+        {
+            Bus.Log(ex.ToString());
+            return Code(SCARD_F_COMM_ERROR);
+        }
+
         private static int SCardEstablishContext(int scope, IntPtr reserved1, IntPtr reserved2, IntPtr context)
         {
             if (scope != 0 && scope != 2)
@@ -479,11 +485,7 @@ namespace StandIn
                     return WriteMultiString(variant, names, readers, length);
                 }
             }
-            catch (Exception ex)
-            {
-                Bus.Log(ex.ToString());
-                return Code(SCARD_F_COMM_ERROR);
-            }
+            catch (Exception ex) { return CommError(ex); }
         }
 
         private static int SCardConnect(int variant, int context, IntPtr reader, int share, int protocols, IntPtr card, IntPtr protocol)
@@ -520,11 +522,7 @@ namespace StandIn
                     return SCARD_S_SUCCESS;
                 }
             }
-            catch (Exception ex)
-            {
-                Bus.Log(ex.ToString());
-                return Code(SCARD_F_COMM_ERROR);
-            }
+            catch (Exception ex) { return CommError(ex); }
         }
 
         private static int SCardDisconnect(int card, int disposition)
@@ -576,11 +574,7 @@ namespace StandIn
                     return SCARD_S_SUCCESS;
                 }
             }
-            catch (Exception ex)
-            {
-                Bus.Log(ex.ToString());
-                return Code(SCARD_F_COMM_ERROR);
-            }
+            catch (Exception ex) { return CommError(ex); }
         }
 
         private static int SCardTransmit(int card, IntPtr sendPci, IntPtr send, int sendLength, IntPtr recvPci, IntPtr recv, IntPtr recvLength)
@@ -605,11 +599,7 @@ namespace StandIn
                     return SCARD_S_SUCCESS;
                 }
             }
-            catch (Exception ex)
-            {
-                Bus.Log(ex.ToString());
-                return Code(SCARD_F_COMM_ERROR);
-            }
+            catch (Exception ex) { return CommError(ex); }
         }
 
         #endregion
