@@ -126,6 +126,11 @@ namespace Valnenix.Tests
             Assert.Equal("0324", newest.vuSerialNumber.monthYear);
             Assert.Equal(EquipmentType.VehicleUnit, newest.vuSerialNumber.type);
             Assert.Equal(Time(2024, 3, 15, 8), card.LastActivity);
+
+            // Without the activity EF the card has no last activity, and its header takes the validity start.
+            var noActivity = new TachographFile(WorkshopCard().Take(837 - 73).ToArray());
+            Assert.Equal(TimeReal.MinValue, noActivity.WorkshopCard.LastActivity);
+            Assert.Equal(TR(2020, 1, 2), noActivity.GetDeviceFileHeader().Take(4).ToArray());
         }
 
         [Fact]
@@ -249,6 +254,8 @@ namespace Valnenix.Tests
             byte[] custom = new TachographFile(path).GetDeviceFileHeader();
             Assert.Equal(Bytes("65F40000"), custom.Take(4).ToArray());
             Assert.Equal("notes.txt", Ascii(custom, 4, 56));
+            // Built from bytes, a custom file has no write time nor name.
+            Assert.Equal(Zeros(60), new TachographFile(Encoding.ASCII.GetBytes("just some notes")).GetDeviceFileHeader());
         }
 
         [Fact]
@@ -258,6 +265,10 @@ namespace Valnenix.Tests
             Assert.False(driver.IsFileParseSuccessful);
             Assert.IsType<ReadFileException>(driver.FileParseException);
             Assert.Equal(2, driver.DriverCard.EventRecords.Count + 1);
+
+            var workshop = new TachographFile(WorkshopCard().Take(700).ToArray());
+            Assert.False(workshop.IsFileParseSuccessful);
+            Assert.IsType<ReadFileException>(workshop.FileParseException);
 
             var vu = new TachographFile(VehicleUnit().Take(1000).ToArray());
             Assert.False(vu.IsFileParseSuccessful);

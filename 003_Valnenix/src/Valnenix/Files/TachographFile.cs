@@ -138,12 +138,15 @@ namespace Valnenix.Files
                     // ISO-8859-1.
                     Encoding encoding = Encoding.GetEncoding("iso-8859-1");
                     ByteArray data = new ByteArray(60);
-                    // This header is built from the file on disk, so it needs the filename
-                    // constructor.
-                    data.SetRange(0, ByteArray.FromTimeReal((TimeReal)File.GetLastWriteTime(filename)));
-                    data.SetRange(4, encoding.GetBytes(
-                             StringHelper.Left(Path.GetFileNameWithoutExtension(filename), 52) +
-                                                  StringHelper.Left(Path.GetExtension(filename), 4)));
+                    // The time and the name come from the file on disk; an object built from a
+                    // byte array has none, and its header stays zero.
+                    if (filename != null)
+                    {
+                        data.SetRange(0, ByteArray.FromTimeReal((TimeReal)File.GetLastWriteTime(filename)));
+                        data.SetRange(4, encoding.GetBytes(
+                                 StringHelper.Left(Path.GetFileNameWithoutExtension(filename), 52) +
+                                                      StringHelper.Left(Path.GetExtension(filename), 4)));
+                    }
                     return data.ToBytes();
                 case Types.DriverCard: return DriverCard.GetDeviceFileHeader();
                 case Types.VehicleUnit: return VehicleUnit.GetDeviceFileHeader();
@@ -187,6 +190,7 @@ namespace Valnenix.Files
                 switch (Type)
                 {
                     case Types.DriverCard: return DriverCard.FileParseException;
+                    case Types.WorkshopCard: return WorkshopCard.FileParseException;
                     case Types.VehicleUnit: return VehicleUnit.FileParseException;
                     default: return null;
                 }
@@ -200,6 +204,7 @@ namespace Valnenix.Files
                 switch (Type)
                 {
                     case Types.DriverCard: return DriverCard.IsFileParseSuccessful;
+                    case Types.WorkshopCard: return WorkshopCard.IsFileParseSuccessful;
                     case Types.VehicleUnit: return VehicleUnit.IsFileParseSuccessful;
                     // Types that report no parse result count as successful.
                     default: return true;

@@ -272,8 +272,9 @@ namespace Valnenix.Files
             get
             {
                 // Returns the latest of the newest day's date and its activity change times. If
-                // there is no day record, it returns TimeReal.MinValue.
+                // there is no activity file or no day record, it returns TimeReal.MinValue.
                 ActivityDailyRecordCollection da = ActivityDailyRecords;
+                if (da == null) return TimeReal.MinValue;
                 ActivityDailyRecord dayActivity = da.Newest;
                 if (dayActivity == null)
                 {
