@@ -115,6 +115,15 @@ namespace Valnenix.Tests
 
             Assert.Equal(VehicleUnit(), device.DownloadFile(list[1]));
             Assert.Equal(analysis.Take(384), device.DownloadAnalysis(list[0]));
+
+            // A private workshop file (contents Code and DisplaySplash) and an archive beside the others.
+            File.WriteAllBytes(Path.Combine(fixture.Folder, "4.bin"), Cat((int)Types.PrivateWorkshopCard, "000000", TR(2024, 3, 15), 5,
+                IA5("WS000001", 8), IA5("Sample Workshop", 16), IA5("Sample Street 1", 31)));
+            File.WriteAllBytes(Path.Combine(fixture.Folder, "5.bin"), Cat((int)Types.Archive, "000000", Zeros(60)));
+            list.Refresh();
+            Assert.Equal(" Code,  Display Splash", list[3].Contents);
+            Assert.Equal("", list[4].Name);
+            Assert.Equal("", list[1].Identification);
         }
 
         [Fact]

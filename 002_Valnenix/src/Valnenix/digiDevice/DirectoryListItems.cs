@@ -13,9 +13,9 @@ namespace Valnenix.digiDevice
     /// </summary>
     public class DirectoryListItem
     {
-        private string name;
+        private string name = "";
         private byte contents;
-        private string identification;
+        private string identification = "";
 
         /// <summary>
         /// Initialize a new instance of a directory list item as it is returned from a digiFILE.Directory command
@@ -159,6 +159,7 @@ namespace Valnenix.digiDevice
                 
                     case Valnenix.Files.Types.UpgradeFirmware:
                     case Valnenix.Files.Types.PrivateCompanyCard:
+                    case Valnenix.Files.Types.PrivateWorkshopCard:
                         Type t = typeof(Firmware.Contents);
                         ArrayList list = new ArrayList();
                         // Flags 5 give " Code,  Display Splash", because SpaceOnUpper also puts a
