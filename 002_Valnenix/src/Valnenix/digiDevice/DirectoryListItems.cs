@@ -60,6 +60,8 @@ namespace Valnenix.digiDevice
                          DaysOfActivity = ByteArray.ToUInt16(name, 19);
                          if (DaysOfActivity > 0) 
                             TREPs += "2";
+                         else
+                            TREPs += "_";
 
                         for (int i = 3;i <=5; i++)
                         {

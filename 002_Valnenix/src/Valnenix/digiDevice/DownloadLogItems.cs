@@ -49,6 +49,8 @@ namespace Valnenix.digiDevice
 
                         if (DaysOfActivity > 0)
                             TREPs += "2";
+                        else
+                            TREPs += "_";
 
                         // Parts 3 to 5 each get a fixed slot, as the digit or "_", so the string
                         // stays aligned.
