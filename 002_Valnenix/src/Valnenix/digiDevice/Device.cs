@@ -760,24 +760,30 @@ namespace Valnenix.digiDevice
                 }
                 return this.mobileNetworks;
             }
-            // The setter does not update the cached mobileNetworks list.
+            // The setter drops the cached mobileNetworks list and MobileNetwork (slot 0), so both
+            // are read again from the device.
             set
             {
                 int index = 0;
                 foreach (MobileNetwork network in value)
                 {
+                    // Only the 12 slots 0x43 to 0x4E hold networks; 0x4F is the ProxyServer's, so
+                    // entries past the twelfth are not written.
+                    if (index == 12)
+                        break;
                     connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), network.ToBytes()));
                     index++;
                 }
 
                 // Slots beyond the given list are overwritten with 96 zero bytes, so networks
-                // removed from the list are also removed on the device. A list longer than 12
-                // entries writes past slot 0x4E, into the ID the ProxyServer property uses (0x4F).
+                // removed from the list are also removed on the device.
                 while (index < 12)
                 {
                     connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), new byte[96]));
                     index++;
                 }
+                this.mobileNetworks = null;
+                this.mobileNetwork = null;
             }
         }
 
