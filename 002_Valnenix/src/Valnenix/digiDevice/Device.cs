@@ -298,7 +298,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.downloadLog == null)
                 {
-                    this.downloadLog = new DownloadLogItems(new DownloadLogItemsClear(delegate()
+                    DownloadLogItems log = new DownloadLogItems(new DownloadLogItemsClear(delegate()
                     {
                         connection.ExecuteCommand(Protocol.DownloadLogClear());
 
@@ -324,7 +324,7 @@ namespace Valnenix.digiDevice
                         while (startByte < data.Length)
                         {
                             input = ByteArray.Subbyte(data, startByte, 32);
-                            downloadLog.Add(new DownloadLogItem(input[0], ByteArray.ToUInt24(input, 1), ByteArray.ToTimeReal(input, 4), ByteArray.Subbyte(input, 8, 24)));
+                            log.Add(new DownloadLogItem(input[0], ByteArray.ToUInt24(input, 1), ByteArray.ToTimeReal(input, 4), ByteArray.Subbyte(input, 8, 24)));
 
                             startByte += 32;
                         }
@@ -333,6 +333,9 @@ namespace Valnenix.digiDevice
                     }
                     while (data.Length != 0);
 
+                    // The log is cached only once every page was read, so a failed read is not
+                    // kept as the whole log.
+                    this.downloadLog = log;
                 }
                 return this.downloadLog;
             }
@@ -344,7 +347,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.lastDownloads == null)
                 {
-                    this.lastDownloads = new LastDownloadItems(new LastDownloadItemsAdd(delegate(string registration, TimeReal lastDownload)
+                    LastDownloadItems list = new LastDownloadItems(new LastDownloadItemsAdd(delegate(string registration, TimeReal lastDownload)
                     {
                         connection.ExecuteCommand(Protocol.LastDownloadsAdd(registration, lastDownload));
                     }),
@@ -367,8 +370,10 @@ namespace Valnenix.digiDevice
                         data = connection.ExecuteCommand(Protocol.LastDownloadsRead(i));
 
                         Encoding encoding = Encoding.GetEncoding("iso-8859-1");
-                        lastDownloads.Add(new LastDownloadItem(i, encoding.GetString(ByteArray.Subbyte(data, 0, 14)).TrimEnd(new char[] { (char)0x0 }), ByteArray.ToTimeReal(data, 14)));
+                        list.Add(new LastDownloadItem(i, encoding.GetString(ByteArray.Subbyte(data, 0, 14)).TrimEnd(new char[] { (char)0x0 }), ByteArray.ToTimeReal(data, 14)));
                     }
+                    // Cached only once every entry was read, as the download log.
+                    this.lastDownloads = list;
                 }
 
                 return this.lastDownloads;
@@ -748,15 +753,17 @@ namespace Valnenix.digiDevice
                 if (this.mobileNetworks == null)
                 {
                     byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x42));
-                    this.mobileNetworks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(0x42, d)); }));
+                    MobileNetworks networks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(0x42, d)); }));
 
                     // Mobile networks sit in 12 consecutive slots starting at 0x43, so the single
                     // MobileNetwork property shares slot 0 with this list.
                     for (byte i = 0; i < 12; i++)
                     {
                         data = connection.ExecuteCommand(Protocol.ConfigRead((byte)(0x43 + i)));
-                        mobileNetworks.Add(new MobileNetwork(data));
+                        networks.Add(new MobileNetwork(data));
                     }
+                    // Cached only once all 12 slots were read, as the download log.
+                    this.mobileNetworks = networks;
                 }
                 return this.mobileNetworks;
             }
@@ -865,27 +872,30 @@ namespace Valnenix.digiDevice
             {
                 if (vuDownloadOptions == null)
                 {
-                    vuDownloadOptions = new VUDownloadOptions();
+                    VUDownloadOptions options = new VUDownloadOptions();
 
                     byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x10));
-                    vuDownloadOptions.LatestBytes = data;
+                    options.LatestBytes = data;
 
                     data = connection.ExecuteCommand(Protocol.ConfigRead(0x11));
-                    vuDownloadOptions.AllBytes = data;
+                    options.AllBytes = data;
 
                     data = connection.ExecuteCommand(Protocol.ConfigRead(0x12));
-                    vuDownloadOptions.CustomBytes = data;
+                    options.CustomBytes = data;
 
                     data = connection.ExecuteCommand(Protocol.ConfigRead(0x13));
-                    vuDownloadOptions.Technical = data;
+                    options.Technical = data;
 
                     // Slot 0x14 is read and written only when the device supports date ranges.
                     // Otherwise DownloadDateRangeBytes keeps its default value.
                     if (IsFeatureSupported(Feature.VUDownloadDateRange))
                     {
                         data = connection.ExecuteCommand(Protocol.ConfigRead(0x14));
-                        vuDownloadOptions.DownloadDateRangeBytes = data;
+                        options.DownloadDateRangeBytes = data;
                     }
+
+                    // Cached only once every section was read, so a failed read is not kept.
+                    vuDownloadOptions = options;
                 }
                 return vuDownloadOptions;
             }
