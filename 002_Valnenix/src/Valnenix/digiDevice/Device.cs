@@ -587,15 +587,27 @@ namespace Valnenix.digiDevice
         public void DeleteAllFiles()
         {
             connection.RequestTimeout = 600;
-            connection.ExecuteCommand(Protocol.DeleteAllFiles());
-            connection.RequestTimeout = connection.DefaultRequestTimeout;
+            try
+            {
+                connection.ExecuteCommand(Protocol.DeleteAllFiles());
+            }
+            finally
+            {
+                connection.RequestTimeout = connection.DefaultRequestTimeout;
+            }
         }
 
         public void DeleteFile(byte fileID)
         {
             connection.RequestTimeout = 600;
-            connection.ExecuteCommand(Protocol.DeleteFile(fileID));
-            connection.RequestTimeout = connection.DefaultRequestTimeout;
+            try
+            {
+                connection.ExecuteCommand(Protocol.DeleteFile(fileID));
+            }
+            finally
+            {
+                connection.RequestTimeout = connection.DefaultRequestTimeout;
+            }
         }
         #endregion
 
@@ -841,10 +853,17 @@ namespace Valnenix.digiDevice
             WiFiScanInfoCollection wifiScanData = new WiFiScanInfoCollection();
 
             // A Wi-Fi scan can take a long time, so the timeout is raised to 600 and then
-            // restored. If the scan throws, the timeout is not restored.
+            // restored, also when the scan throws.
             connection.RequestTimeout = 600;
-            byte[] data = connection.ExecuteCommand(Protocol.WiFiScan());
-            connection.RequestTimeout = connection.DefaultRequestTimeout;
+            byte[] data;
+            try
+            {
+                data = connection.ExecuteCommand(Protocol.WiFiScan());
+            }
+            finally
+            {
+                connection.RequestTimeout = connection.DefaultRequestTimeout;
+            }
 
             // The 4 leading bytes and the 2 trailing bytes of the answer are skipped. The text in
             // between is parsed as CRLF-separated lines.
