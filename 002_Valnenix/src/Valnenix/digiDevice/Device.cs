@@ -755,6 +755,8 @@ namespace Valnenix.digiDevice
             {
                 connection.ExecuteCommand(Protocol.ConfigWrite(0x43, value.ToBytes()));
                 this.mobileNetwork = value;
+                // Slot 0x43 is also the first of MobileNetworks, so that list is read again.
+                this.mobileNetworks = null;
             }
         }
 
