@@ -298,7 +298,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.downloadLog == null)
                 {
-                    this.downloadLog = new DownloadLogItems(new DownloadLogItemsClear(delegate()
+                    DownloadLogItems log = new DownloadLogItems(new DownloadLogItemsClear(delegate()
                     {
                         connection.ExecuteCommand(Protocol.DownloadLogClear());
 
@@ -324,7 +324,7 @@ namespace Valnenix.digiDevice
                         while (startByte < data.Length)
                         {
                             input = ByteArray.Subbyte(data, startByte, 32);
-                            downloadLog.Add(new DownloadLogItem(input[0], ByteArray.ToUInt24(input, 1), ByteArray.ToTimeReal(input, 4), ByteArray.Subbyte(input, 8, 24)));
+                            log.Add(new DownloadLogItem(input[0], ByteArray.ToUInt24(input, 1), ByteArray.ToTimeReal(input, 4), ByteArray.Subbyte(input, 8, 24)));
 
                             startByte += 32;
                         }
@@ -333,6 +333,9 @@ namespace Valnenix.digiDevice
                     }
                     while (data.Length != 0);
 
+                    // The log is cached only once every page was read, so a failed read is not
+                    // kept as the whole log.
+                    this.downloadLog = log;
                 }
                 return this.downloadLog;
             }
@@ -344,7 +347,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.lastDownloads == null)
                 {
-                    this.lastDownloads = new LastDownloadItems(new LastDownloadItemsAdd(delegate(string registration, TimeReal lastDownload)
+                    LastDownloadItems list = new LastDownloadItems(new LastDownloadItemsAdd(delegate(string registration, TimeReal lastDownload)
                     {
                         connection.ExecuteCommand(Protocol.LastDownloadsAdd(registration, lastDownload));
                     }),
@@ -367,8 +370,10 @@ namespace Valnenix.digiDevice
                         data = connection.ExecuteCommand(Protocol.LastDownloadsRead(i));
 
                         Encoding encoding = Encoding.GetEncoding("iso-8859-1");
-                        lastDownloads.Add(new LastDownloadItem(i, encoding.GetString(ByteArray.Subbyte(data, 0, 14)).TrimEnd(new char[] { (char)0x0 }), ByteArray.ToTimeReal(data, 14)));
+                        list.Add(new LastDownloadItem(i, encoding.GetString(ByteArray.Subbyte(data, 0, 14)).TrimEnd(new char[] { (char)0x0 }), ByteArray.ToTimeReal(data, 14)));
                     }
+                    // Cached only once every entry was read, as the download log.
+                    this.lastDownloads = list;
                 }
 
                 return this.lastDownloads;
@@ -582,15 +587,27 @@ namespace Valnenix.digiDevice
         public void DeleteAllFiles()
         {
             connection.RequestTimeout = 600;
-            connection.ExecuteCommand(Protocol.DeleteAllFiles());
-            connection.RequestTimeout = connection.DefaultRequestTimeout;
+            try
+            {
+                connection.ExecuteCommand(Protocol.DeleteAllFiles());
+            }
+            finally
+            {
+                connection.RequestTimeout = connection.DefaultRequestTimeout;
+            }
         }
 
         public void DeleteFile(byte fileID)
         {
             connection.RequestTimeout = 600;
-            connection.ExecuteCommand(Protocol.DeleteFile(fileID));
-            connection.RequestTimeout = connection.DefaultRequestTimeout;
+            try
+            {
+                connection.ExecuteCommand(Protocol.DeleteFile(fileID));
+            }
+            finally
+            {
+                connection.RequestTimeout = connection.DefaultRequestTimeout;
+            }
         }
         #endregion
 
@@ -738,6 +755,8 @@ namespace Valnenix.digiDevice
             {
                 connection.ExecuteCommand(Protocol.ConfigWrite(0x43, value.ToBytes()));
                 this.mobileNetwork = value;
+                // Slot 0x43 is also the first of MobileNetworks, so that list is read again.
+                this.mobileNetworks = null;
             }
         }
 
@@ -748,36 +767,44 @@ namespace Valnenix.digiDevice
                 if (this.mobileNetworks == null)
                 {
                     byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x42));
-                    this.mobileNetworks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(0x42, d)); }));
+                    MobileNetworks networks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(0x42, d)); }));
 
                     // Mobile networks sit in 12 consecutive slots starting at 0x43, so the single
                     // MobileNetwork property shares slot 0 with this list.
                     for (byte i = 0; i < 12; i++)
                     {
                         data = connection.ExecuteCommand(Protocol.ConfigRead((byte)(0x43 + i)));
-                        mobileNetworks.Add(new MobileNetwork(data));
+                        networks.Add(new MobileNetwork(data));
                     }
+                    // Cached only once all 12 slots were read, as the download log.
+                    this.mobileNetworks = networks;
                 }
                 return this.mobileNetworks;
             }
-            // The setter does not update the cached mobileNetworks list.
+            // The setter drops the cached mobileNetworks list and MobileNetwork (slot 0), so both
+            // are read again from the device.
             set
             {
                 int index = 0;
                 foreach (MobileNetwork network in value)
                 {
+                    // Only the 12 slots 0x43 to 0x4E hold networks; 0x4F is the ProxyServer's, so
+                    // entries past the twelfth are not written.
+                    if (index == 12)
+                        break;
                     connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), network.ToBytes()));
                     index++;
                 }
 
                 // Slots beyond the given list are overwritten with 96 zero bytes, so networks
-                // removed from the list are also removed on the device. A list longer than 12
-                // entries writes past slot 0x4E, into the ID the ProxyServer property uses (0x4F).
+                // removed from the list are also removed on the device.
                 while (index < 12)
                 {
                     connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), new byte[96]));
                     index++;
                 }
+                this.mobileNetworks = null;
+                this.mobileNetwork = null;
             }
         }
 
@@ -828,10 +855,17 @@ namespace Valnenix.digiDevice
             WiFiScanInfoCollection wifiScanData = new WiFiScanInfoCollection();
 
             // A Wi-Fi scan can take a long time, so the timeout is raised to 600 and then
-            // restored. If the scan throws, the timeout is not restored.
+            // restored, also when the scan throws.
             connection.RequestTimeout = 600;
-            byte[] data = connection.ExecuteCommand(Protocol.WiFiScan());
-            connection.RequestTimeout = connection.DefaultRequestTimeout;
+            byte[] data;
+            try
+            {
+                data = connection.ExecuteCommand(Protocol.WiFiScan());
+            }
+            finally
+            {
+                connection.RequestTimeout = connection.DefaultRequestTimeout;
+            }
 
             // The 4 leading bytes and the 2 trailing bytes of the answer are skipped. The text in
             // between is parsed as CRLF-separated lines.
@@ -859,27 +893,30 @@ namespace Valnenix.digiDevice
             {
                 if (vuDownloadOptions == null)
                 {
-                    vuDownloadOptions = new VUDownloadOptions();
+                    VUDownloadOptions options = new VUDownloadOptions();
 
                     byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x10));
-                    vuDownloadOptions.LatestBytes = data;
+                    options.LatestBytes = data;
 
                     data = connection.ExecuteCommand(Protocol.ConfigRead(0x11));
-                    vuDownloadOptions.AllBytes = data;
+                    options.AllBytes = data;
 
                     data = connection.ExecuteCommand(Protocol.ConfigRead(0x12));
-                    vuDownloadOptions.CustomBytes = data;
+                    options.CustomBytes = data;
 
                     data = connection.ExecuteCommand(Protocol.ConfigRead(0x13));
-                    vuDownloadOptions.Technical = data;
+                    options.Technical = data;
 
                     // Slot 0x14 is read and written only when the device supports date ranges.
                     // Otherwise DownloadDateRangeBytes keeps its default value.
                     if (IsFeatureSupported(Feature.VUDownloadDateRange))
                     {
                         data = connection.ExecuteCommand(Protocol.ConfigRead(0x14));
-                        vuDownloadOptions.DownloadDateRangeBytes = data;
+                        options.DownloadDateRangeBytes = data;
                     }
+
+                    // Cached only once every section was read, so a failed read is not kept.
+                    vuDownloadOptions = options;
                 }
                 return vuDownloadOptions;
             }

@@ -13,9 +13,9 @@ namespace Valnenix.digiDevice
     /// </summary>
     public class DirectoryListItem
     {
-        private string name;
+        private string name = "";
         private byte contents;
-        private string identification;
+        private string identification = "";
 
         /// <summary>
         /// Initialize a new instance of a directory list item as it is returned from a digiFILE.Directory command
@@ -60,6 +60,8 @@ namespace Valnenix.digiDevice
                          DaysOfActivity = ByteArray.ToUInt16(name, 19);
                          if (DaysOfActivity > 0) 
                             TREPs += "2";
+                         else
+                            TREPs += "_";
 
                         for (int i = 3;i <=5; i++)
                         {
@@ -159,6 +161,7 @@ namespace Valnenix.digiDevice
                 
                     case Valnenix.Files.Types.UpgradeFirmware:
                     case Valnenix.Files.Types.PrivateCompanyCard:
+                    case Valnenix.Files.Types.PrivateWorkshopCard:
                         Type t = typeof(Firmware.Contents);
                         ArrayList list = new ArrayList();
                         // Flags 5 give " Code,  Display Splash", because SpaceOnUpper also puts a
