@@ -219,6 +219,44 @@ namespace Valnenix.Tests
             }
         }
 
+        [Fact] // issue 15, find 10
+        public void FirmwareUpgradeTouchesItsControlsOnTheirThreadOnly()
+        {
+            bool crossThreadChecks = Control.CheckForIllegalCrossThreadCalls;
+            using (CompanionHarness h = new CompanionHarness("--app-version 1.0"))
+            {
+                File.WriteAllBytes(Path.Combine(h.Work, "firmware.bin"), SampleFiles.Firmware());
+                h.Plug("15000025");
+                h.WaitUntil(() => h.Visible("linkFirmware"), "the firmware upgrade offer");
+                Form upgrade;
+                try
+                {
+                    // as .NET checks under a debugger: a control used off its own thread throws
+                    Control.CheckForIllegalCrossThreadCalls = true;
+                    // the upgrade's worker starts only once the dialog is shown, as on a busy machine: it first reads the
+                    // settings, which are synchronized
+                    lock (Companion.Properties.Settings.Default)
+                    {
+                        h.Click("linkFirmware");
+                        upgrade = h.WaitForForm(f => f is FirmwareUpgrade && f.Visible, "the firmware upgrade");
+                        h.WaitUntil(() => ((Control)Field(upgrade, "buttonClose")).IsHandleCreated, "the dialog's buttons");
+                    }
+                    h.WaitUntil(() => !((BackgroundWorker)Field(upgrade, "backgroundWorker")).IsBusy, "the upgrade to end", 90);
+                }
+                finally
+                {
+                    Control.CheckForIllegalCrossThreadCalls = crossThreadChecks;
+                }
+                Func<string, Control> control = name => (Control)Field(upgrade, name);
+                Assert.Equal(h.On(() => control("labelComplete").Text), h.On(() => control("labelStatus").Text));
+                Assert.True(h.On(() => control("buttonClose").Enabled), "buttonClose");
+                h.On(((Button)control("buttonClose")).PerformClick);
+                h.WaitUntil(() => !upgrade.Visible, "the upgrade dialog to close");
+                h.Close();
+                Assert.Empty(h.Errors);
+            }
+        }
+
         [Fact] // 7.4
         public void ServiceFailureShowsItsException()
         {

@@ -74,6 +74,7 @@ namespace Companion
         /// <remarks>Muss auf dem Haupt Thread aufgerufen,</remarks>
         public void ShowDialog(IWin32Window owner)
         {
+            buttonClose.Enabled = false;
             // The worker starts first because ShowDialog blocks until the form closes.
             backgroundWorker.RunWorkerAsync();
             base.ShowDialog(owner);
@@ -84,7 +85,6 @@ namespace Companion
             // Sets the selected language on the worker thread so resource strings read there, such
             // as the restart timeout message, are localised.
             Thread.CurrentThread.CurrentUICulture = Settings.Default.Language;
-            buttonClose.Enabled = false;
             // Captured before the restore so that the device reconnecting afterwards can be
             // matched by serial number.
             waitingSerialNumber = CardReader.Identity.SerialNumber;
