@@ -73,6 +73,11 @@ namespace Valnenix.Tests
                 apply("fr", -7, false, new[] { true, false, true, false });
                 Assert.Equal("F9-00-05 fr", h.On(() => ReadBack(reader)));
                 Assert.Equal("-03:30", h.Text("comboTimeOffset"));
+                // issue 15, find 11: the stored UTC-minus zone is shown again when the reader comes back
+                h.On(() => offset.SelectedValue = 0);
+                reader.Reboot();
+                h.WaitUntil(() => Field(h.Form, "cardReader") is CardReader back && back != reader && h.Visible("tableLayoutPanelConfiguration"), "the reader back");
+                Assert.Equal("-03:30", h.Text("comboTimeOffset"));
 
                 h.Unplug(serial);
                 h.WaitUntil(() => h.Text("labelCardReaderName") == Res("CardReaderMissing"), "the 'no reader' state");
