@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using System.Windows.Forms;
 using Companion;
 using Valnenix.digiDevice;
@@ -258,6 +259,43 @@ namespace Valnenix.Tests
                 h.On(((Button)control("buttonClose")).PerformClick);
                 h.WaitUntil(() => !upgrade.Visible, "the upgrade dialog to close");
                 h.Close();
+                Assert.Empty(h.Errors);
+            }
+        }
+
+        [Fact] // issue 15, find 17
+        public void UpdateCheckNeitherKeepsTheProgramNorFailsAfterTheWindowCloses()
+        {
+            using (CompanionHarness h = new CompanionHarness("--app-version 1.0"))
+            {
+                // the check's thread, seen when it asks the reader for its languages version (55 CA 00 01 06); the watch
+                // goes on the reader before the form's handler starts the check
+                bool? background = null;
+                DataEventHandler sent = (s, e) =>
+                {
+                    if (BitConverter.ToString(e.Data).StartsWith("55-CA-00-01-06"))
+                        background = Thread.CurrentThread.IsBackground;
+                };
+                CardReaderConnectionEventHandler form = (CardReaderConnectionEventHandler)Delegate.CreateDelegate(typeof(CardReaderConnectionEventHandler), h.Form, "CardReaders_CardReaderConnected");
+                CardReaderConnectionEventHandler watch = (s, e) => e.CardReader.DataSent += sent;
+                DeviceManager.CardReaders.CardReaderConnected -= form;
+                DeviceManager.CardReaders.CardReaderConnected += watch;
+                DeviceManager.CardReaders.CardReaderConnected += form;
+                try
+                {
+                    h.Plug("15000026");
+                    h.WaitUntil(() => h.Visible("labelUpgradeAvailable"), "the update check");
+                }
+                finally
+                {
+                    DeviceManager.CardReaders.CardReaderConnected -= watch;
+                }
+                Assert.True(background, "the update check's thread is not a background one");
+
+                h.Close();
+                // the check ending only now, after the window closed
+                Exception error = Record.Exception(() => typeof(MainForm).GetMethod("CheckSoftwareUpgrades", Any).Invoke(h.Form, null));
+                Assert.Null(error);
                 Assert.Empty(h.Errors);
             }
         }

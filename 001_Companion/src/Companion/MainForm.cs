@@ -376,6 +376,7 @@ namespace Companion
 					Application.DoEvents();
 
 					Thread thread = new Thread(new ThreadStart(CheckSoftwareUpgrades));
+					thread.IsBackground = true;
 					thread.Start();
 				}
 			}
@@ -619,21 +620,28 @@ namespace Companion
 			}
 			catch (Exception exception)
 			{
-                this.Invoke(new MethodInvoker(delegate()
+                try
                 {
-                    this.labelApplication.Visible = false;
-                    this.labelApplicationUpgrade.Visible = false;
-                    this.labelFirmware2.Visible = false;
-                    this.labelLanguagesVersion.Visible = false;
-                    this.labelUpgradeAvailable.Visible = false;
-                    this.labelFirmwareUpgrade.Visible = false;
-                    this.labelLanguagesUpgrade.Visible = false;
-                    this.linkApplication.Visible = false;
-                    this.linkFirmware.Visible = false;
+                    this.Invoke(new MethodInvoker(delegate()
+                    {
+                        this.labelApplication.Visible = false;
+                        this.labelApplicationUpgrade.Visible = false;
+                        this.labelFirmware2.Visible = false;
+                        this.labelLanguagesVersion.Visible = false;
+                        this.labelUpgradeAvailable.Visible = false;
+                        this.labelFirmwareUpgrade.Visible = false;
+                        this.labelLanguagesUpgrade.Visible = false;
+                        this.linkApplication.Visible = false;
+                        this.linkFirmware.Visible = false;
 
-                    this.labelServiceFailure.Visible = this.linkWebServiceError.Visible = true;
-                    this.linkWebServiceError.Tag = exception;
-                }));
+                        this.labelServiceFailure.Visible = this.linkWebServiceError.Visible = true;
+                        this.linkWebServiceError.Tag = exception;
+                    }));
+                }
+                catch (InvalidOperationException)
+                {
+                    // the form was closed while the service was asked
+                }
 			}
 		}
 		
