@@ -44,7 +44,7 @@ namespace ObveRix.Utilities
             {
                 // The FontFamily constructor throws when the family is not installed, which lands
                 // in the catch.
-                new FontFamily(name);
+                new FontFamily(name).Dispose();
                 return true;
             }
             catch
