@@ -143,7 +143,7 @@ namespace Companion
         {
             int percent = 0;
             // Example: 512 of 2048 gives 25. If the calculation throws, 0 is reported.
-            try { percent = (int)(100f * e.Value / e.Maximum); }
+            try { percent = 100 * e.Value / e.Maximum; }
             catch { }
             backgroundWorker.ReportProgress(percent, status);
         }
