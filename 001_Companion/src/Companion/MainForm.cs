@@ -276,7 +276,7 @@ namespace Companion
 			int progress = 0;
 			try
 			{
-				progress = (int)(100f * e.Value / e.Maximum);
+				progress = 100 * e.Value / e.Maximum;
 			}
 			catch
 			{
