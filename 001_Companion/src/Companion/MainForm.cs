@@ -536,11 +536,12 @@ namespace Companion
 		/// </summary>
 		private void CheckSoftwareUpgrades()
 		{
+			Companion.digiCentral.Website.ServiceSoapClient client = null;
 			try
 			{
                 this.Invoke(new MethodInvoker(delegate { this.labelServiceFailure.Visible = this.linkWebServiceError.Visible = false; } ));
 
-				Companion.digiCentral.Website.ServiceSoapClient client = new Companion.digiCentral.Website.ServiceSoapClient();
+				client = new Companion.digiCentral.Website.ServiceSoapClient();
 
 				string version = string.Format("{0}.{1:00}", ApplicationInfo.Version.Major, ApplicationInfo.Version.Minor);
 
@@ -617,9 +618,13 @@ namespace Companion
 					        this.labelFirmwareUpgrade.Visible = false;
 					        this.labelLanguagesUpgrade.Visible = false;
                         }));
+
+                client.Close();
 			}
 			catch (Exception exception)
 			{
+                if (client != null)
+                    client.Abort();
                 try
                 {
                     this.Invoke(new MethodInvoker(delegate()
