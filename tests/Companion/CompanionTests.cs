@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.Threading;
 using System.Windows.Forms;
 using Companion;
 using Valnenix.digiDevice;
@@ -72,6 +73,11 @@ namespace Valnenix.Tests
                 Assert.Equal("+05:30", h.Text("comboTimeOffset"));
                 apply("fr", -7, false, new[] { true, false, true, false });
                 Assert.Equal("F9-00-05 fr", h.On(() => ReadBack(reader)));
+                Assert.Equal("-03:30", h.Text("comboTimeOffset"));
+                // issue 15, find 11: the stored UTC-minus zone is shown again when the reader comes back
+                h.On(() => offset.SelectedValue = 0);
+                reader.Reboot();
+                h.WaitUntil(() => Field(h.Form, "cardReader") is CardReader back && back != reader && h.Visible("tableLayoutPanelConfiguration"), "the reader back");
                 Assert.Equal("-03:30", h.Text("comboTimeOffset"));
 
                 h.Unplug(serial);
@@ -216,6 +222,81 @@ namespace Valnenix.Tests
                 {
                     DeviceManager.CardReaders.CardReaderConnected -= connected;
                 }
+            }
+        }
+
+        [Fact] // issue 15, find 10
+        public void FirmwareUpgradeTouchesItsControlsOnTheirThreadOnly()
+        {
+            bool crossThreadChecks = Control.CheckForIllegalCrossThreadCalls;
+            using (CompanionHarness h = new CompanionHarness("--app-version 1.0"))
+            {
+                File.WriteAllBytes(Path.Combine(h.Work, "firmware.bin"), SampleFiles.Firmware());
+                h.Plug("15000025");
+                h.WaitUntil(() => h.Visible("linkFirmware"), "the firmware upgrade offer");
+                Form upgrade;
+                try
+                {
+                    // as .NET checks under a debugger: a control used off its own thread throws
+                    Control.CheckForIllegalCrossThreadCalls = true;
+                    // the upgrade's worker starts only once the dialog is shown, as on a busy machine: it first reads the
+                    // settings, which are synchronized
+                    lock (Companion.Properties.Settings.Default)
+                    {
+                        h.Click("linkFirmware");
+                        upgrade = h.WaitForForm(f => f is FirmwareUpgrade && f.Visible, "the firmware upgrade");
+                        h.WaitUntil(() => ((Control)Field(upgrade, "buttonClose")).IsHandleCreated, "the dialog's buttons");
+                    }
+                    h.WaitUntil(() => !((BackgroundWorker)Field(upgrade, "backgroundWorker")).IsBusy, "the upgrade to end", 90);
+                }
+                finally
+                {
+                    Control.CheckForIllegalCrossThreadCalls = crossThreadChecks;
+                }
+                Func<string, Control> control = name => (Control)Field(upgrade, name);
+                Assert.Equal(h.On(() => control("labelComplete").Text), h.On(() => control("labelStatus").Text));
+                Assert.True(h.On(() => control("buttonClose").Enabled), "buttonClose");
+                h.On(((Button)control("buttonClose")).PerformClick);
+                h.WaitUntil(() => !upgrade.Visible, "the upgrade dialog to close");
+                h.Close();
+                Assert.Empty(h.Errors);
+            }
+        }
+
+        [Fact] // issue 15, find 17
+        public void UpdateCheckNeitherKeepsTheProgramNorFailsAfterTheWindowCloses()
+        {
+            using (CompanionHarness h = new CompanionHarness("--app-version 1.0"))
+            {
+                // the check's thread, seen when it asks the reader for its languages version (55 CA 00 01 06); the watch
+                // goes on the reader before the form's handler starts the check
+                bool? background = null;
+                DataEventHandler sent = (s, e) =>
+                {
+                    if (BitConverter.ToString(e.Data).StartsWith("55-CA-00-01-06"))
+                        background = Thread.CurrentThread.IsBackground;
+                };
+                CardReaderConnectionEventHandler form = (CardReaderConnectionEventHandler)Delegate.CreateDelegate(typeof(CardReaderConnectionEventHandler), h.Form, "CardReaders_CardReaderConnected");
+                CardReaderConnectionEventHandler watch = (s, e) => e.CardReader.DataSent += sent;
+                DeviceManager.CardReaders.CardReaderConnected -= form;
+                DeviceManager.CardReaders.CardReaderConnected += watch;
+                DeviceManager.CardReaders.CardReaderConnected += form;
+                try
+                {
+                    h.Plug("15000026");
+                    h.WaitUntil(() => h.Visible("labelUpgradeAvailable"), "the update check");
+                }
+                finally
+                {
+                    DeviceManager.CardReaders.CardReaderConnected -= watch;
+                }
+                Assert.True(background, "the update check's thread is not a background one");
+
+                h.Close();
+                // the check ending only now, after the window closed
+                Exception error = Record.Exception(() => typeof(MainForm).GetMethod("CheckSoftwareUpgrades", Any).Invoke(h.Form, null));
+                Assert.Null(error);
+                Assert.Empty(h.Errors);
             }
         }
 

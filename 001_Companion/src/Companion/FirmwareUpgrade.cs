@@ -74,6 +74,7 @@ namespace Companion
         /// <remarks>Muss auf dem Haupt Thread aufgerufen,</remarks>
         public void ShowDialog(IWin32Window owner)
         {
+            buttonClose.Enabled = false;
             // The worker starts first because ShowDialog blocks until the form closes.
             backgroundWorker.RunWorkerAsync();
             base.ShowDialog(owner);
@@ -84,7 +85,6 @@ namespace Companion
             // Sets the selected language on the worker thread so resource strings read there, such
             // as the restart timeout message, are localised.
             Thread.CurrentThread.CurrentUICulture = Settings.Default.Language;
-            buttonClose.Enabled = false;
             // Captured before the restore so that the device reconnecting afterwards can be
             // matched by serial number.
             waitingSerialNumber = CardReader.Identity.SerialNumber;
@@ -143,7 +143,7 @@ namespace Companion
         {
             int percent = 0;
             // Example: 512 of 2048 gives 25. If the calculation throws, 0 is reported.
-            try { percent = (int)(100f * e.Value / e.Maximum); }
+            try { percent = 100 * e.Value / e.Maximum; }
             catch { }
             backgroundWorker.ReportProgress(percent, status);
         }

@@ -276,7 +276,7 @@ namespace Companion
 			int progress = 0;
 			try
 			{
-				progress = (int)(100f * e.Value / e.Maximum);
+				progress = 100 * e.Value / e.Maximum;
 			}
 			catch
 			{
@@ -376,6 +376,7 @@ namespace Companion
 					Application.DoEvents();
 
 					Thread thread = new Thread(new ThreadStart(CheckSoftwareUpgrades));
+					thread.IsBackground = true;
 					thread.Start();
 				}
 			}
@@ -535,11 +536,12 @@ namespace Companion
 		/// </summary>
 		private void CheckSoftwareUpgrades()
 		{
+			Companion.digiCentral.Website.ServiceSoapClient client = null;
 			try
 			{
                 this.Invoke(new MethodInvoker(delegate { this.labelServiceFailure.Visible = this.linkWebServiceError.Visible = false; } ));
 
-				Companion.digiCentral.Website.ServiceSoapClient client = new Companion.digiCentral.Website.ServiceSoapClient();
+				client = new Companion.digiCentral.Website.ServiceSoapClient();
 
 				string version = string.Format("{0}.{1:00}", ApplicationInfo.Version.Major, ApplicationInfo.Version.Minor);
 
@@ -616,24 +618,35 @@ namespace Companion
 					        this.labelFirmwareUpgrade.Visible = false;
 					        this.labelLanguagesUpgrade.Visible = false;
                         }));
+
+                client.Close();
 			}
 			catch (Exception exception)
 			{
-                this.Invoke(new MethodInvoker(delegate()
+                if (client != null)
+                    client.Abort();
+                try
                 {
-                    this.labelApplication.Visible = false;
-                    this.labelApplicationUpgrade.Visible = false;
-                    this.labelFirmware2.Visible = false;
-                    this.labelLanguagesVersion.Visible = false;
-                    this.labelUpgradeAvailable.Visible = false;
-                    this.labelFirmwareUpgrade.Visible = false;
-                    this.labelLanguagesUpgrade.Visible = false;
-                    this.linkApplication.Visible = false;
-                    this.linkFirmware.Visible = false;
+                    this.Invoke(new MethodInvoker(delegate()
+                    {
+                        this.labelApplication.Visible = false;
+                        this.labelApplicationUpgrade.Visible = false;
+                        this.labelFirmware2.Visible = false;
+                        this.labelLanguagesVersion.Visible = false;
+                        this.labelUpgradeAvailable.Visible = false;
+                        this.labelFirmwareUpgrade.Visible = false;
+                        this.labelLanguagesUpgrade.Visible = false;
+                        this.linkApplication.Visible = false;
+                        this.linkFirmware.Visible = false;
 
-                    this.labelServiceFailure.Visible = this.linkWebServiceError.Visible = true;
-                    this.linkWebServiceError.Tag = exception;
-                }));
+                        this.labelServiceFailure.Visible = this.linkWebServiceError.Visible = true;
+                        this.linkWebServiceError.Tag = exception;
+                    }));
+                }
+                catch (InvalidOperationException)
+                {
+                    // the form was closed while the service was asked
+                }
 			}
 		}
 		
