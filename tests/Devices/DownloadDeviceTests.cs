@@ -72,6 +72,19 @@ namespace Valnenix.Tests
         }
 
         [Fact]
+        public void EnumeratingWhileADeviceConnectsWalksTheDevicesOfItsStart()
+        {
+            Device serial = fixture.Device;
+            Devices.Enumerator devices = DeviceManager.Devices.GetEnumerator();
+            DownloadDeviceFixture.WithHid("08000034", DownloadDeviceFixture.NewFolder(), (device, batteryLow) =>
+            {
+                Assert.True(devices.MoveNext());
+                Assert.Same(serial, devices.Current);
+                Assert.False(devices.MoveNext());
+            });
+        }
+
+        [Fact]
         public void IdentityVersionsAndFeatures()
         {
             Device device = fixture.Device;

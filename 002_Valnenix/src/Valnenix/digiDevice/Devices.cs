@@ -47,7 +47,7 @@ namespace Valnenix.digiDevice
                 get
                 {
                     // Throws before the first MoveNext and after Reset.
-                    if (index == -1 || index > collection.Count)
+                    if (index == -1 || index > keys.Length)
                         throw new IndexOutOfRangeException("Enumerator not started."); 
 
                     return current;
@@ -56,15 +56,15 @@ namespace Valnenix.digiDevice
 
             public bool MoveNext()
             {
-                if (index < collection.Count - 1)
+                if (index < keys.Length - 1)
                 {
                     index++;
                     current = (Device)collection[keys[index]];
                     return true;
                 }
 
-                // Pinning index to Count keeps every later MoveNext returning false.
-                index = collection.Count;
+                // Pinning index to the number of keys keeps every later MoveNext returning false.
+                index = keys.Length;
                 return false;
             }
 
