@@ -33,8 +33,11 @@ namespace Valnenix.digiDevice
                 index = -1;
                 this.collection = collection;
 
-                keys = new string[collection.Keys.Count];
-                collection.Keys.CopyTo(keys, 0);
+                lock (collection)
+                {
+                    keys = new string[collection.Keys.Count];
+                    collection.Keys.CopyTo(keys, 0);
+                }
             }
 
             object IEnumerator.Current
@@ -149,14 +152,18 @@ namespace Valnenix.digiDevice
 
             try
             {
-                foreach (BackgroundWorker bw in connections.Values)
+                // Detection adds no worker while they are walked.
+                lock (connections)
                 {
-                    bw.CancelAsync();
-                    // DoEvents keeps messages flowing while waiting for each worker in turn.
-                    while (bw.IsBusy)
+                    foreach (BackgroundWorker bw in connections.Values)
                     {
-                        Application.DoEvents();
-                        Thread.Sleep(1);
+                        bw.CancelAsync();
+                        // DoEvents keeps messages flowing while waiting for each worker in turn.
+                        while (bw.IsBusy)
+                        {
+                            Application.DoEvents();
+                            Thread.Sleep(1);
+                        }
                     }
                 }
             }
@@ -227,7 +234,7 @@ namespace Valnenix.digiDevice
 
         /// <summary>
         /// One pass of the outer loop is one connect session. The inner loops exit only when
-        /// closing is set, and cancellation is checked only between sessions.
+        /// closing is set, and cancellation and closing are checked between sessions.
         /// </summary>
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
@@ -237,7 +244,7 @@ namespace Valnenix.digiDevice
 
             BackgroundWorker bw = (BackgroundWorker)sender;
             ConnectionBase conn = (ConnectionBase)e.Argument;
-            while (!bw.CancellationPending)
+            while (!bw.CancellationPending && !closing)
             {
                 // Connect is retried once a second until it succeeds.
                 while (!closing)
@@ -300,7 +307,8 @@ namespace Valnenix.digiDevice
         /// </summary>
         private void AddDevice(Device device)
         {
-            devices.Add(device.ConnectionPath, device);
+            lock (devices)
+                devices.Add(device.ConnectionPath, device);
             OnDeviceConnected(new DeviceConnectionEventArgs(device));
             device.BatteryLow += new EventHandler(device_BatteryLow);
         }
@@ -311,7 +319,8 @@ namespace Valnenix.digiDevice
         /// </summary>
         private void RemoveDevice(Device device)
         {
-            devices.Remove(device.ConnectionPath);
+            lock (devices)
+                devices.Remove(device.ConnectionPath);
             OnDeviceDisconnected(new DeviceConnectionEventArgs(device));
             device.Close();
         }
@@ -343,7 +352,8 @@ namespace Valnenix.digiDevice
             backgroundWorker.WorkerSupportsCancellation = true;
             backgroundWorker.DoWork += new DoWorkEventHandler(backgroundWorker_DoWork);
             backgroundWorker.RunWorkerAsync(connection);
-            connections.Add(connectionPath, backgroundWorker);
+            lock (connections)
+                connections.Add(connectionPath, backgroundWorker);
         }
 
         /// <summary>
@@ -352,13 +362,15 @@ namespace Valnenix.digiDevice
         /// </summary>
         private void DetectConnections()
         {
-            if (inDetectConnections)
-                return;
+            lock (connections)
+            {
+                if (inDetectConnections)
+                    return;
+                inDetectConnections = true;
+            }
 
             try
             {
-                inDetectConnections = true;
-
                 //'Get SerialPort specified in settings
                 string path = DeviceManager.Settings.UseSerialPort;
                 // An empty setting means no fixed port.
