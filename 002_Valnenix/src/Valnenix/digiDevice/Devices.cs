@@ -410,21 +410,26 @@ namespace Valnenix.digiDevice
             try
             {
                 //services lookup
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT DeviceID, Caption FROM Win32_PNPEntity");
-                ManagementObjectCollection services = searcher.Get();
-
-                //scratch
-                ArrayList list = new ArrayList();
-
-                //lookup
-                foreach (ManagementObject service in services)
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT DeviceID, Caption FROM Win32_PNPEntity"))
+                using (ManagementObjectCollection services = searcher.Get())
                 {
-                    if (Regex.IsMatch((string)service["Caption"], caption) && Regex.IsMatch((string)service["DeviceID"], deviceid))
-                        list.Add(service["Caption"].ToString());
+                    //scratch
+                    ArrayList list = new ArrayList();
+
+                    //lookup
+                    foreach (ManagementObject service in services)
+                    {
+                        using (service)
+                        {
+                            // A null Caption or DeviceID matches as an empty string.
+                            if (Regex.IsMatch(Convert.ToString(service["Caption"]), caption) && Regex.IsMatch(Convert.ToString(service["DeviceID"]), deviceid))
+                                list.Add(service["Caption"].ToString());
+                        }
+                    }
+                    // Sorting adds ports in a stable order from one scan to the next.
+                    list.Sort();
+                    return (string[])list.ToArray(typeof(string));
                 }
-                // Sorting adds ports in a stable order from one scan to the next.
-                list.Sort();
-                return (string[])list.ToArray(typeof(string));
             }
             catch
             {
