@@ -17,6 +17,9 @@ namespace Valnenix.digiDevice
         private SafeFileHandle handle = null;
         private bool receiveCompleted = false;
         private Exception receiveError;
+        // One read is in flight at a time; the current command starts its reads with commandChunk.
+        private bool reading = false;
+        private byte[] commandChunk;
 
         public HIDConnection(string connectionPath)
             : base(connectionPath)
@@ -128,14 +131,15 @@ namespace Valnenix.digiDevice
         /// <summary>
         /// Runs on an I/O thread. Each report's payload is copied to insertPos, but the position
         /// only advances once byte 0 is 0x55, so reports before that are overwritten. Errors are
-        /// handed to the waiting thread through receiveError.
+        /// handed to the waiting thread through receiveError. A read left pending by a timed-out
+        /// command carries on for the current one.
         /// </summary>
         private void ReadResponse(IAsyncResult ar)
         {
+            byte[] chunk = (byte[])ar.AsyncState;
             try
             {
                 //'Complete a read which returned asynchronous
-                byte[] chunk = (byte[])ar.AsyncState;
                 fileStream.EndRead(ar);
 
                 int chunkSize = chunk[1];
@@ -154,6 +158,7 @@ namespace Valnenix.digiDevice
                         if (insertPos >= packageSize)
                         {
                             Array.Resize<byte>(ref received, packageSize);
+                            reading = false;
                             receiveCompleted = true;
                             return;
                         }
@@ -162,11 +167,17 @@ namespace Valnenix.digiDevice
 
                 if (fileStream.CanRead)
                     fileStream.BeginRead(chunk, 0, chunk.Length, new AsyncCallback(ReadResponse), chunk);
+                else
+                    reading = false;
 
             }
             catch (Exception ex)
             {
-                receiveError = new SendFailureException(ex);
+                // A read cancelled at an earlier command's timeout fails late: not this command's
+                // error, which reads again.
+                if (chunk == commandChunk)
+                    receiveError = new SendFailureException(ex);
+                reading = false;
             }
         }
 
@@ -176,14 +187,14 @@ namespace Valnenix.digiDevice
         /// </summary>
         private void WaitForResponse()
         {
+            byte[] chunk = new byte[65];
+            commandChunk = chunk;
             insertPos = 0;
             received = new byte[1024];
 
             receiveCompleted = false;
             receiveError = null;
             timeout = DateTime.Now.AddSeconds(RequestTimeout);
-            byte[] chunk = new byte[65];
-            fileStream.BeginRead(chunk, 0, chunk.Length, new AsyncCallback(ReadResponse), chunk);
 
             while (true)
             {
@@ -193,10 +204,19 @@ namespace Valnenix.digiDevice
                 if (receiveCompleted)
                     break;
 
+                // A read still pending from a timed-out command takes this reply; a second read
+                // would split it between the two.
+                if (!reading)
+                {
+                    reading = true;
+                    fileStream.BeginRead(chunk, 0, chunk.Length, new AsyncCallback(ReadResponse), chunk);
+                }
+
                 if (DateTime.Now > timeout)
                 {
-                    // Ends the outstanding read before reporting the timeout, which the device
-                    // worker treats as retryable.
+                    // Cancels the outstanding read if this thread started it, before reporting the
+                    // timeout, which the device worker treats as retryable. A read left pending
+                    // serves the next command.
                     UnmanagedFileIO.CancelIo(handle);
                     throw new AcknowledgeTimeoutException();
                 }
