@@ -163,12 +163,19 @@ namespace Valnenix.digiDevice
                 }
                 catch
                 {
+                    // Closes what Connect opened, so each scan that skips the path does not leave
+                    // another connection open.
+                    if (cn != null)
+                    {
+                        cn.Disconnect();
+                    }
                     return null;
                 }
             }
         }
 
         private static bool inDetectConnections = false;
+        private static readonly object detectLock = new object();
 
         void DetectConnections()
         {
@@ -178,13 +185,16 @@ namespace Valnenix.digiDevice
             // Re-entry guard: a device message arriving while a scan runs is dropped, not queued,
             // so a change during a scan is only seen on the next message. The flag is static, so
             // it is shared by every instance.
-            if (inDetectConnections)
+            lock (detectLock)
             {
-                return;
+                if (inDetectConnections)
+                {
+                    return;
+                }
+                inDetectConnections = true;
             }
             try
             {
-                inDetectConnections = true;
                 HybridDictionary allConnections = new HybridDictionary();
                 ArrayList events = new ArrayList();
 
