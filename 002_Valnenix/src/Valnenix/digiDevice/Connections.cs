@@ -136,11 +136,12 @@ namespace Valnenix.digiDevice
             devBroadcastDeviceInterface.dbcc_devicetype = DBT_DEVTYP_DEVICEINTERFACE;
             devBroadcastDeviceInterface.dbcc_classguid = guid;
 
-            // This buffer is never freed, so each call keeps its allocation.
+            // The filter is only read during the call, so the buffer is freed after it.
             IntPtr devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(size);
             Marshal.StructureToPtr(devBroadcastDeviceInterface, devBroadcastDeviceInterfaceBuffer, true);
 
             IntPtr handle = RegisterDeviceNotification(MessageEvents.WindowHandle, devBroadcastDeviceInterfaceBuffer, DEVICE_NOTIFY_WINDOW_HANDLE);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
             return handle;
         }
     }
