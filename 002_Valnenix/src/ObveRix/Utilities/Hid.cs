@@ -79,8 +79,10 @@ namespace ObveRix.Utilities
             if (!handle.IsInvalid)
             {
                 // HID strings are UTF-16, so 126 bytes hold at most 63 characters; PtrToStringAuto
-                // stops at the first NUL.
-                IntPtr buffer = Marshal.AllocHGlobal(126);
+                // stops at the first NUL, and the two zero bytes past them end a string that fills
+                // all 126.
+                IntPtr buffer = Marshal.AllocHGlobal(128);
+                Marshal.WriteInt16(buffer, 126, 0);
                 if (HidD_GetProductString(handle, buffer, 126))
                     productString = Marshal.PtrToStringAuto(buffer);
                 Marshal.FreeHGlobal(buffer);
@@ -102,7 +104,8 @@ namespace ObveRix.Utilities
                                                                UnmanagedFileIO.FileMode.OpenExisting);
             if (!handle.IsInvalid)
             {
-                IntPtr buffer = Marshal.AllocHGlobal(126);
+                IntPtr buffer = Marshal.AllocHGlobal(128);
+                Marshal.WriteInt16(buffer, 126, 0);
                 if (HidD_GetManufacturerString(handle, buffer, 126))
                     manufacturerString = Marshal.PtrToStringAuto(buffer);
                 Marshal.FreeHGlobal(buffer);
@@ -123,7 +126,8 @@ namespace ObveRix.Utilities
                                                                UnmanagedFileIO.FileMode.OpenExisting);
             if (!handle.IsInvalid)
             {
-                IntPtr buffer = Marshal.AllocHGlobal(126);
+                IntPtr buffer = Marshal.AllocHGlobal(128);
+                Marshal.WriteInt16(buffer, 126, 0);
                 if (HidD_GetSerialNumberString(handle, buffer, 126))
                     serialNumber = Marshal.PtrToStringAuto(buffer);
                 Marshal.FreeHGlobal(buffer);
