@@ -63,24 +63,17 @@ namespace Valnenix.Tests
         {
             string folder = DownloadDeviceFixture.NewFolder();
             File.WriteAllText(Path.Combine(folder, "battery-low"), "");
-            DownloadDeviceFixture.WithHid("08000032", folder, (device, batteryLow) =>
-            {
-                Assert.Equal("08000032", device.Identity.SerialNumber);
-                Assert.Same(device, DownloadDeviceFixture.Wait(() => { lock (batteryLow) return batteryLow.FirstOrDefault(); }, "battery low", 15));
-                Assert.True(device.IsBatteryLow);
-            });
-        }
-
-        [Fact]
-        public void EnumeratingWhileADeviceConnectsWalksTheDevicesOfItsStart()
-        {
+            // an enumeration begun before the device connects walks the devices of its start
             Device serial = fixture.Device;
             Devices.Enumerator devices = DeviceManager.Devices.GetEnumerator();
-            DownloadDeviceFixture.WithHid("08000034", DownloadDeviceFixture.NewFolder(), (device, batteryLow) =>
+            DownloadDeviceFixture.WithHid("08000032", folder, (device, batteryLow) =>
             {
                 Assert.True(devices.MoveNext());
                 Assert.Same(serial, devices.Current);
                 Assert.False(devices.MoveNext());
+                Assert.Equal("08000032", device.Identity.SerialNumber);
+                Assert.Same(device, DownloadDeviceFixture.Wait(() => { lock (batteryLow) return batteryLow.FirstOrDefault(); }, "battery low", 15));
+                Assert.True(device.IsBatteryLow);
             });
         }
 
