@@ -247,12 +247,15 @@ namespace Valnenix.Tests
                         upgrade = h.WaitForForm(f => f is FirmwareUpgrade && f.Visible, "the firmware upgrade");
                         h.WaitUntil(() => ((Control)Field(upgrade, "buttonClose")).IsHandleCreated, "the dialog's buttons");
                     }
-                    h.WaitUntil(() => !((BackgroundWorker)Field(upgrade, "backgroundWorker")).IsBusy, "the upgrade to end", 90);
+                    // the checks end once the worker began the upload: waiting for the reader's restart it pumps messages,
+                    // which Mono's X11 driver hands it for the windows of the form's thread too
+                    h.WaitUntil(() => Field(upgrade, "status") != null || !((BackgroundWorker)Field(upgrade, "backgroundWorker")).IsBusy, "the upload");
                 }
                 finally
                 {
                     Control.CheckForIllegalCrossThreadCalls = crossThreadChecks;
                 }
+                h.WaitUntil(() => !((BackgroundWorker)Field(upgrade, "backgroundWorker")).IsBusy, "the upgrade to end", 90);
                 Func<string, Control> control = name => (Control)Field(upgrade, name);
                 Assert.Equal(h.On(() => control("labelComplete").Text), h.On(() => control("labelStatus").Text));
                 Assert.True(h.On(() => control("buttonClose").Enabled), "buttonClose");
