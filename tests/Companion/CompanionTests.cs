@@ -77,7 +77,8 @@ namespace Valnenix.Tests
                 // issue 15, find 11: the stored UTC-minus zone is shown again when the reader comes back
                 h.On(() => offset.SelectedValue = 0);
                 reader.Reboot();
-                h.WaitUntil(() => Field(h.Form, "cardReader") is CardReader back && back != reader && h.Visible("tableLayoutPanelConfiguration"), "the reader back");
+                h.WaitUntil(() => Field(h.Form, "cardReader") is CardReader back && back != reader && h.Visible("tableLayoutPanelConfiguration")
+                    && h.Visible("labelUpgradeAvailable"), "the reader back and the update check");
                 Assert.Equal("-03:30", h.Text("comboTimeOffset"));
 
                 h.Unplug(serial);
