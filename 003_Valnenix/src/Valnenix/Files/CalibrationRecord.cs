@@ -34,7 +34,7 @@ namespace Valnenix.Files
         {
             calibrationPurpose = (CalibrationPurpose)ByteArray.ToUInt8(data, 0);
             vehicleIdentificationNumber = ByteArray.ToIA5String(data, 1, 17);
-            vehicleRegistrationNation = (byte)ByteArray.ToUInt8(data, 18);
+            vehicleRegistrationNation = ByteArray.ToUInt8(data, 18);
             // The registration number is read with ToString rather than ToIA5String, unlike the
             // VIN and tyre size.
             vehicleRegistrationNumber = ByteArray.ToString(data, 19, 14);
@@ -42,7 +42,7 @@ namespace Valnenix.Files
             kConstantOfRecordingEquipment = ByteArray.ToUInt16(data, 35);
             lTyreCircumference = ByteArray.ToUInt16(data, 37);
             tyreSize = ByteArray.ToIA5String(data, 39, 15);
-            authorisedSpeed = (byte)ByteArray.ToUInt8(data, 54);
+            authorisedSpeed = ByteArray.ToUInt8(data, 54);
             // Odometer values are 3-byte unsigned numbers, so they range up to 16777215.
             oldOdometerValue = ByteArray.ToUInt24(data, 55);
             newOdometerValue = ByteArray.ToUInt24(data, 58);

@@ -16,7 +16,7 @@ namespace Valnenix.Files
             serialNumber = ByteArray.ToUInt32(data, 0);
             monthYear = ByteArray.ToBCDString(data, 4, 2);
             type = (EquipmentType)ByteArray.ToUInt8(data, 6);
-            manufacturerCode = (byte)ByteArray.ToUInt8(data, 7);
+            manufacturerCode = ByteArray.ToUInt8(data, 7);
         }
     }
 }

@@ -40,7 +40,7 @@ namespace Valnenix.Files
             this.workshopName = ByteArray.ToString(data, 1, 36);
             this.workshopAddress = ByteArray.ToString(data, 37, 36);
             this.workshopCardType = (EquipmentType)ByteArray.ToUInt8(data, 73);
-            this.workshopCardIssuingMemberState = (Byte)ByteArray.ToUInt8(data, 74);
+            this.workshopCardIssuingMemberState = ByteArray.ToUInt8(data, 74);
             // The workshop card number is split into a 13-character owner identification and three
             // one-character indexes at bytes 88 to 90.
             this.workshopCardOwnerIdentification = ByteArray.ToIA5String(data, 75, 13);
@@ -49,14 +49,14 @@ namespace Valnenix.Files
             this.workshopCardRenewalIndex = ByteArray.ToIA5String(data, 90, 1);
             this.workshopCardExpiryDate = ByteArray.ToTimeReal(data, 91);
             this.vehicleIdentificationNumber = ByteArray.ToIA5String(data, 95, 17);
-            this.vehicleRegistrationNation = (Byte)ByteArray.ToUInt8(data, 112);
+            this.vehicleRegistrationNation = ByteArray.ToUInt8(data, 112);
             this.vehicleRegistrationNumber = ByteArray.ToString(data, 113, 14);
             // w, k and l are read as two-byte numbers one after another at bytes 127, 129 and 131.
             this.wVehicleCharacteristicConstant = ByteArray.ToUInt16(data, 127);
             this.kConstantOfRecordingEquipment = ByteArray.ToUInt16(data, 129);
             this.lTyreCircumference = ByteArray.ToUInt16(data, 131);
             this.tyreSize = ByteArray.ToIA5String(data, 133, 15);
-            this.authorisedSpeed = (Byte)ByteArray.ToUInt8(data, 148);
+            this.authorisedSpeed = ByteArray.ToUInt8(data, 148);
             // Old and new odometer values are 3-byte numbers at bytes 149 and 152.
             this.oldOdometerValue = ByteArray.ToUInt24(data, 149);
             this.newOdometerValue = ByteArray.ToUInt24(data, 152);
