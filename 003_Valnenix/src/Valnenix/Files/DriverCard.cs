@@ -98,20 +98,20 @@ namespace Valnenix.Files
                 if (driverActivity == null)
                 {
                     ByteArray data = new ByteArray(fc.contents);
-                    int tmp1 = (int)data.ToUInt32(0, 2);
-                    int tmp2 = (int)data.ToUInt32(2, 2);
+                    int oldestPointer = (int)data.ToUInt32(0, 2);
+                    int newestPointer = (int)data.ToUInt32(2, 2);
                     int structLength = ApplicationIdentification.activityStructureLength;
 
                     ByteArray records = new ByteArray(data.Subbyte(4, structLength));
 
                     // re-order the actvity records
-                    if (tmp1 > 0)
+                    if (oldestPointer > 0)
                     {
-                        records = new ByteArray(ByteArray.Concat(records.Subbyte(tmp1, structLength - tmp1), records.Subbyte(0, tmp1)));
-                        tmp2 = (tmp2 - tmp1 + structLength) % structLength;
-                        tmp1 = 0;
+                        records = new ByteArray(ByteArray.Concat(records.Subbyte(oldestPointer, structLength - oldestPointer), records.Subbyte(0, oldestPointer)));
+                        newestPointer = (newestPointer - oldestPointer + structLength) % structLength;
+                        oldestPointer = 0;
                     }
-                    driverActivity = new ActivityDailyRecordCollection(tmp1, tmp2, records.ToBytes());
+                    driverActivity = new ActivityDailyRecordCollection(oldestPointer, newestPointer, records.ToBytes());
                 }
                 return driverActivity;
             }
