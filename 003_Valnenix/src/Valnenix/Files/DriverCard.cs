@@ -226,9 +226,7 @@ namespace Valnenix.Files
             downloadHeader.SetRange(4, iso_8859_1.GetBytes(this.ChangeNull(this.DrivingLicenceInfo.drivingLicenceNumber, this.CardIdentification.cardNumber.ToString())));
             downloadHeader.SetRange(20, 40, iso_8859_1.GetBytes(this.CardHolderIdentification.cardHolderSurname.TrimEnd() + " " + this.CardHolderIdentification.cardHolderFirstNames.TrimEnd()));
 
-            byte[] retval = downloadHeader.ToBytes();
-
-            return retval;
+            return downloadHeader.ToBytes();
         }
 
         /// <summary>

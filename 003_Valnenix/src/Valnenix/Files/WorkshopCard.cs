@@ -439,11 +439,10 @@ namespace Valnenix.Files
                 string descriptiveMsg = string.Format(Valnenix.Files.Properties.Resources.DriverCardParseException, hexLabel, decimalLabel);
                 ApplicationException innerEx = new ApplicationException(descriptiveMsg, ex);
 
-                Exception fileEx = new ReadFileException(
+                FileParseException = new ReadFileException(
                     Valnenix.Files.Properties.Resources.DriverCardReadFileException,
                     innerEx
                 );
-                FileParseException = fileEx;
                 IsFileParseSuccessful = false;
             }
             return tempFileContents;
