@@ -179,14 +179,14 @@ namespace Valnenix.Files
                     if (calibrationRecords == null)
                     {
                         ByteArray contents = new ByteArray(tempFileContent.contents);
-                        // This header differs from the activity file: a 2-byte oldest pointer and
-                        // a 1-byte newest pointer, so records start at offset 3 and run to the
+                        // This header differs from the activity file: a 2-byte calibration total
+                        // and a 1-byte newest pointer, so records start at offset 3 and run to the
                         // end.
-                        int oldestIndex = (int)contents.ToUInt32(0, 2);
-                        int newestIndex = (int)contents.ToUInt32(2, 1);
+                        int totalNumber = (int)contents.ToUInt32(0, 2);
+                        int newestPointer = (int)contents.ToUInt32(2, 1);
                         calibrationRecords = new CalibrationRecordCollection(
-                            oldestIndex,
-                            newestIndex,
+                            totalNumber,
+                            newestPointer,
                             contents.Subbyte(3, contents.Length - 3)
                         );
                     }
