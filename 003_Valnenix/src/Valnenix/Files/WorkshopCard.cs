@@ -32,9 +32,9 @@ namespace Valnenix.Files
             // memory before parsing.
             using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                int loLength = (int)fs.Length;          // get file length
+                int fileSize = (int)fs.Length;          // get file length
                 BinaryReader br = new BinaryReader(fs); // Open binary reader
-                byte[] data = br.ReadBytes(loLength);   // read complete file
+                byte[] data = br.ReadBytes(fileSize);   // read complete file
                 br.Close();                             // close binary reader
                 // Parse errors are not thrown here. Check IsFileParseSuccessful and
                 // FileParseException.
@@ -134,25 +134,25 @@ namespace Valnenix.Files
                         // Header is a 2-byte oldest pointer and a 2-byte newest pointer, followed
                         // by a cyclic buffer of activityStructureLength bytes starting at offset
                         // 4.
-                        int oldestIndex = (int)contents.ToUInt32(0, 2);
-                        int newestIndex = (int)contents.ToUInt32(2, 2);
-                        int recordLength = ApplicationIdentification.activityStructureLength;
-                        ByteArray activityRecords = new ByteArray(contents.Subbyte(4, recordLength));
+                        int oldestPointer = (int)contents.ToUInt32(0, 2);
+                        int newestPointer = (int)contents.ToUInt32(2, 2);
+                        int structureLength = ApplicationIdentification.activityStructureLength;
+                        ByteArray activityRecords = new ByteArray(contents.Subbyte(4, structureLength));
                         // Rotating the buffer lets the collection treat it as linear. With length
                         // 100, oldest 30 and newest 10, bytes 30..99 come first, then 0..29, and
                         // newest becomes (10 - 30 + 100) % 100 = 80.
-                        if (oldestIndex > 0)
+                        if (oldestPointer > 0)
                         {
                             // wrap array so that oldest record comes first
-                            activityRecords = new ByteArray(ByteArray.Concat(activityRecords.Subbyte(oldestIndex, recordLength - oldestIndex), activityRecords.Subbyte(0, oldestIndex)));
-                            // Adding recordLength before the modulo keeps the result non-negative
+                            activityRecords = new ByteArray(ByteArray.Concat(activityRecords.Subbyte(oldestPointer, structureLength - oldestPointer), activityRecords.Subbyte(0, oldestPointer)));
+                            // Adding structureLength before the modulo keeps the result non-negative
                             // when newest lies before oldest.
-                            newestIndex = (newestIndex - oldestIndex + recordLength) % recordLength;
-                            oldestIndex = 0;
+                            newestPointer = (newestPointer - oldestPointer + structureLength) % structureLength;
+                            oldestPointer = 0;
                         }
                         driverActivity = new ActivityDailyRecordCollection(
-                            oldestIndex,
-                            newestIndex,
+                            oldestPointer,
+                            newestPointer,
                             activityRecords.ToBytes()
                         );
                     }
@@ -273,9 +273,9 @@ namespace Valnenix.Files
             {
                 // Returns the latest of the newest day's date and its activity change times. If
                 // there is no activity file or no day record, it returns TimeReal.MinValue.
-                ActivityDailyRecordCollection da = ActivityDailyRecords;
-                if (da == null) return TimeReal.MinValue;
-                ActivityDailyRecord dayActivity = da.Newest;
+                ActivityDailyRecordCollection activities = ActivityDailyRecords;
+                if (activities == null) return TimeReal.MinValue;
+                ActivityDailyRecord dayActivity = activities.Newest;
                 if (dayActivity == null)
                 {
                     return TimeReal.MinValue;
@@ -407,26 +407,26 @@ namespace Valnenix.Files
         private FileContents ReadFile(byte[] data)
         {
             FileContents tempFileContents = new FileContents();
-            string hexLabel = "";
-            int decimalLabel = 0;
+            string fileID = "";
+            int fileOccurrence = 0;
             try
             {
                 int i = 0;
                 while (i < data.Length)
                 {
                     // Load record
-                    hexLabel = ByteArray.ToHexString(data, i, 2);
-                    decimalLabel = ByteArray.ToUInt8(data, i + 2);
-                    FileContent temp = new FileContent(
-                        hexLabel,                           // ID of record                        
-                        decimalLabel,                       // file sequence ID                        
+                    fileID = ByteArray.ToHexString(data, i, 2);
+                    fileOccurrence = ByteArray.ToUInt8(data, i + 2);
+                    FileContent fc = new FileContent(
+                        fileID,                             // ID of record                        
+                        fileOccurrence,                     // file sequence ID                        
                         (int)ByteArray.ToUInt16(data, i + 3)// length of record
                         );
-                    temp.contents = ByteArray.Subbyte(data, i + 5, temp.fileLength);
-                    tempFileContents.Add(temp);
+                    fc.contents = ByteArray.Subbyte(data, i + 5, fc.fileLength);
+                    tempFileContents.Add(fc);
                     // The next record starts after 5 header bytes plus the contents: a length of
                     // 16 at offset 0 moves i to 21.
-                    i += 5 + temp.fileLength;
+                    i += 5 + fc.fileLength;
                 }
                 
                 FileParseException = null;
@@ -436,7 +436,7 @@ namespace Valnenix.Files
             {
                 // Records read before the failure stay in the returned contents. The error is
                 // stored, not rethrown.
-                string descriptiveMsg = string.Format(Valnenix.Files.Properties.Resources.DriverCardParseException, hexLabel, decimalLabel);
+                string descriptiveMsg = string.Format(Valnenix.Files.Properties.Resources.DriverCardParseException, fileID, fileOccurrence);
                 ApplicationException innerEx = new ApplicationException(descriptiveMsg, ex);
 
                 FileParseException = new ReadFileException(
