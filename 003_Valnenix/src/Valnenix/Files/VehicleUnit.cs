@@ -28,11 +28,11 @@ namespace Valnenix.Files
                 // GB.
                 Int32 fileLength = (int)fs.Length;
                 BinaryReader reader = new BinaryReader(fs);
-                byte[] filename_in_bytes = reader.ReadBytes(fileLength);
+                byte[] file = reader.ReadBytes(fileLength);
                 reader.Close();
                 // Parse errors do not throw from here; they are recorded in FileParseException and
                 // IsFileParseSuccessful.
-                this.filecontents = ReadFile(filename_in_bytes);
+                this.filecontents = ReadFile(file);
             }
         }
         internal VehicleUnit(byte[] file)
@@ -46,10 +46,10 @@ namespace Valnenix.Files
         {
             get
             {
-                FileContent f = filecontents["7601", "CurrentDateTime", 1];
+                FileContent fc = filecontents["7601", "CurrentDateTime", 1];
                 // Returns TimeReal.MinValue when the overview block was not present in the file.
-                if (f == null) return TimeReal.MinValue;
-                return ByteArray.ToTimeReal(f.contents, 0);
+                if (fc == null) return TimeReal.MinValue;
+                return ByteArray.ToTimeReal(fc.contents, 0);
             }   
         }
 
@@ -57,11 +57,11 @@ namespace Valnenix.Files
         {
             get
             {
-                FileContent f = filecontents["7601", "VUDownloadablePeriod", 1];
+                FileContent fc = filecontents["7601", "VUDownloadablePeriod", 1];
                 // Returns a default value rather than null when the overview block is missing, so
                 // callers cannot tell absence from zeroes.
-                if (f == null) return default(DownloadablePeriod);
-                return new DownloadablePeriod(f.contents);
+                if (fc == null) return default(DownloadablePeriod);
+                return new DownloadablePeriod(fc.contents);
             }
         }
 
@@ -69,9 +69,9 @@ namespace Valnenix.Files
         {
             get
             {
-                FileContent f = filecontents["7601", "VehicleIdentification", 1];
-                if (f == null) return default(VehicleIdentification);
-                return new VehicleIdentification(f.contents);
+                FileContent fc = filecontents["7601", "VehicleIdentification", 1];
+                if (fc == null) return default(VehicleIdentification);
+                return new VehicleIdentification(fc.contents);
             }
         }
 
@@ -79,9 +79,9 @@ namespace Valnenix.Files
         {
             get
             {
-                FileContent f = filecontents["7605", "VUIdentification", 1];
-                if (f == null) return default(VUIdentification);
-                return new VUIdentification(f.contents);
+                FileContent fc = filecontents["7605", "VUIdentification", 1];
+                if (fc == null) return default(VUIdentification);
+                return new VUIdentification(fc.contents);
             }
         }
 
@@ -96,14 +96,14 @@ namespace Valnenix.Files
                 if (calibrationRecords == null)
                 {
                     calibrationRecords = new VUCalibrationRecordCollection();
-                    FileContent f = filecontents["7605", "VUCalibrationData", 1];
-                    if (f != null)
+                    FileContent fc = filecontents["7605", "VUCalibrationData", 1];
+                    if (fc != null)
                     {
-                        for (int i = 0; i < f.noOfRecords; i++)
+                        for (int i = 0; i < fc.noOfRecords; i++)
                         {
                             // Each record occupies fileLength bytes, so record i starts at i *
                             // fileLength; with 167-byte records, record 2 starts at byte 334.
-                            byte[] data = ByteArray.Subbyte(f.contents, i * f.fileLength, f.fileLength);
+                            byte[] data = ByteArray.Subbyte(fc.contents, i * fc.fileLength, fc.fileLength);
                             calibrationRecords.Add(new VUCalibrationRecord(data));
                         }
                     }
@@ -370,7 +370,7 @@ namespace Valnenix.Files
         private FileContents ReadFile(Byte[] data)
         {
             FileContents fileContents = new FileContents();
-            string TREP = "";
+            string tag = "";
             // Starts at 1 so each 7602 block is stored under occurrence 1, 2, 3 and so on.
             UInt16 trepNoVU_ActivitiesOccurances = 1;
 
@@ -380,13 +380,13 @@ namespace Valnenix.Files
                 Int32 ptr = 0;
                 while (ptr < data.Length)
                 {
-                    TREP = ByteArray.ToHexString(data, ptr, 2);
+                    tag = ByteArray.ToHexString(data, ptr, 2);
                     ptr += 2;
 
 
 
                     //Don't check for power supply interruption as specified in section 3.1.3 of Appendix 7 of the regulation
-                    switch (TREP)
+                    switch (tag)
                     {
                         case "7601":
                             // Only the first appearance of a block type records its offset.
@@ -463,12 +463,12 @@ namespace Valnenix.Files
                             this.Technical = true;
                             break;
                         default:
-                            if (TREP.Substring(0, 2) == "76")
+                            if (tag.Substring(0, 2) == "76")
                             {
-                                int t = Convert.ToInt32(TREP.Substring(2, 2), 16);
-                                if (!TREPs.Contains(t))
+                                int trepIndex = Convert.ToInt32(tag.Substring(2, 2), 16);
+                                if (!TREPs.Contains(trepIndex))
                                 {
-                                    TREPs.Add(new TREP(t, ptr - 2));
+                                    TREPs.Add(new TREP(trepIndex, ptr - 2));
                                 }
                                 this.Technical = true;
                             }
@@ -484,8 +484,8 @@ namespace Valnenix.Files
             catch (Exception e)
             {
                 // The message includes the tag being read when the failure happened.
-                ApplicationException e2 = new ApplicationException(String.Format(Properties.Resources.VehicleUnitParseException, e.GetType().Name, TREP), e);
-                FileParseException = new ReadFileException(Properties.Resources.VehicleUnitReadFileException, e2);
+                ApplicationException innerEx = new ApplicationException(String.Format(Properties.Resources.VehicleUnitParseException, e.GetType().Name, tag), e);
+                FileParseException = new ReadFileException(Properties.Resources.VehicleUnitReadFileException, innerEx);
                 IsFileParseSuccessful = false;
             }
 
