@@ -116,7 +116,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.identity == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x01));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceIdentity));
                     this.identity = new DeviceIdentity(data);
                 }
                 return this.identity;
@@ -164,7 +164,7 @@ namespace Valnenix.digiDevice
                             }
                         default:
                             {
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x06));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.LanguagesVersion));
                                 this.languagesVersion = new FirmwareVersion(data);
                                 break;
                             }
@@ -625,7 +625,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.deviceConfiguration == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x02));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceConfiguration));
                     this.deviceConfiguration = new DeviceConfiguration(data);
                 }
                 return this.deviceConfiguration;
@@ -634,7 +634,7 @@ namespace Valnenix.digiDevice
             {
                 // The value is cached only after the write has returned. A failed write leaves the
                 // earlier cached value in place.
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x02, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.DeviceConfiguration, value.ToBytes()));
                 this.deviceConfiguration = value;
             }
         }
@@ -646,12 +646,12 @@ namespace Valnenix.digiDevice
         {
             get
             {
-                byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x03));
+                byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceStatus));
                 return data;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x03, value));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.DeviceStatus, value));
             }
         }
 
@@ -674,10 +674,10 @@ namespace Valnenix.digiDevice
                             // Each Wi-Fi slot spreads over four parallel configuration tables, all
                             // sharing the same position: Wi-Fi 0x74, LAN 0x72, server 0x71 and
                             // proxy 0x73.
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x74, position, wifi.ToBytes()));
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x72, position, lan.ToBytes()));
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x71, position, server.ToBytes()));
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x73, position, proxy.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.WiFi, position, wifi.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.LAN, position, lan.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.Server, position, server.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.Proxy, position, proxy.ToBytes()));
                         }),
                         // doClear
                         new WiFiAccessPointsClear(delegate()
@@ -686,13 +686,13 @@ namespace Valnenix.digiDevice
                             // and proxy tables are left as they are.
                             for (byte i = 0; i < 10; i++)
                             {
-                                connection.ExecuteCommand(Protocol.ConfigWrite(0x74, i, new WiFiConnection().ToBytes()));
+                                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.WiFi, i, new WiFiConnection().ToBytes()));
                             }
                         }),
                         // doInsertAt
                         new WiFiAccessPointsInsertAt(delegate(byte position)
                         {
-                            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x74, position));
+                            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.WiFi, position));
                             WiFiConnection wifi = new WiFiConnection(data);
 
                             // The other three tables are read only for a slot that holds a valid
@@ -700,13 +700,13 @@ namespace Valnenix.digiDevice
                             // reads.
                             if (this.wifiAccessPoints.IsValid(wifi))
                             {
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x72, position));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.LAN, position));
                                 LANConnection lan = new LANConnection(data);
 
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x71, position));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.Server, position));
                                 ServerConfiguration server = new ServerConfiguration(data);
 
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x73, position));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.Proxy, position));
                                 ProxyServer proxy = new ProxyServer(data);
 
                                 this.wifiAccessPoints.InsertAt(position, wifi, lan, server, proxy);
@@ -728,14 +728,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.lanConnection == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x41));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.LANConnection));
                     this.lanConnection = new LANConnection(data);
                 }
                 return this.lanConnection;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x41, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.LANConnection, value.ToBytes()));
                 this.lanConnection = value;
             }
         }
@@ -746,14 +746,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.mobileNetwork == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x43));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.MobileNetworks));
                     this.mobileNetwork = new MobileNetwork(data);
                 }
                 return this.mobileNetwork;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x43, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.MobileNetworks, value.ToBytes()));
                 this.mobileNetwork = value;
                 // Slot 0x43 is also the first of MobileNetworks, so that list is read again.
                 this.mobileNetworks = null;
@@ -766,14 +766,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.mobileNetworks == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x42));
-                    MobileNetworks networks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(0x42, d)); }));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.Modem));
+                    MobileNetworks networks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.Modem, d)); }));
 
                     // Mobile networks sit in 12 consecutive slots starting at 0x43, so the single
                     // MobileNetwork property shares slot 0 with this list.
                     for (byte i = 0; i < 12; i++)
                     {
-                        data = connection.ExecuteCommand(Protocol.ConfigRead((byte)(0x43 + i)));
+                        data = connection.ExecuteCommand(Protocol.ConfigRead((byte)(Protocol.ConfigSections.MobileNetworks + i)));
                         networks.Add(new MobileNetwork(data));
                     }
                     // Cached only once all 12 slots were read, as the download log.
@@ -792,7 +792,7 @@ namespace Valnenix.digiDevice
                     // entries past the twelfth are not written.
                     if (index == 12)
                         break;
-                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), network.ToBytes()));
+                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(Protocol.ConfigSections.MobileNetworks + index), network.ToBytes()));
                     index++;
                 }
 
@@ -800,7 +800,7 @@ namespace Valnenix.digiDevice
                 // removed from the list are also removed on the device.
                 while (index < 12)
                 {
-                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), new byte[96]));
+                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(Protocol.ConfigSections.MobileNetworks + index), new byte[96]));
                     index++;
                 }
                 this.mobileNetworks = null;
@@ -810,7 +810,7 @@ namespace Valnenix.digiDevice
 
         public MobileNetworkInfo MobileNetworkInfo()
         {
-            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x70));
+            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.MobileNetworkInfo));
             return new MobileNetworkInfo(data);
         }
 
@@ -820,14 +820,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.proxyServer == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x4F));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.ProxyServer));
                     this.proxyServer = new ProxyServer(data);
                 }
                 return this.proxyServer;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x4F, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.ProxyServer, value.ToBytes()));
                 this.proxyServer = value;
             }
         }
@@ -838,14 +838,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.serverConfiguration == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x40));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.ServerConfiguration));
                     this.serverConfiguration = new ServerConfiguration(data);
                 }
                 return this.serverConfiguration;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x40, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.ServerConfiguration, value.ToBytes()));
                 this.serverConfiguration = value;
             }
         }
@@ -895,23 +895,23 @@ namespace Valnenix.digiDevice
                 {
                     VUDownloadOptions options = new VUDownloadOptions();
 
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x10));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VULatest));
                     options.LatestBytes = data;
 
-                    data = connection.ExecuteCommand(Protocol.ConfigRead(0x11));
+                    data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUAll));
                     options.AllBytes = data;
 
-                    data = connection.ExecuteCommand(Protocol.ConfigRead(0x12));
+                    data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUCustom));
                     options.CustomBytes = data;
 
-                    data = connection.ExecuteCommand(Protocol.ConfigRead(0x13));
+                    data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUTechnical));
                     options.Technical = data;
 
                     // Slot 0x14 is read and written only when the device supports date ranges.
                     // Otherwise DownloadDateRangeBytes keeps its default value.
                     if (IsFeatureSupported(Feature.VUDownloadDateRange))
                     {
-                        data = connection.ExecuteCommand(Protocol.ConfigRead(0x14));
+                        data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUDownloadDateRange));
                         options.DownloadDateRangeBytes = data;
                     }
 
@@ -922,13 +922,13 @@ namespace Valnenix.digiDevice
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x10, value.LatestBytes));
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x11, value.AllBytes));
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x12, value.CustomBytes));
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x13, value.Technical));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VULatest, value.LatestBytes));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUAll, value.AllBytes));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUCustom, value.CustomBytes));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUTechnical, value.Technical));
                 if (IsFeatureSupported(Feature.VUDownloadDateRange))
                 {
-                    connection.ExecuteCommand(Protocol.ConfigWrite(0x14, value.DownloadDateRangeBytes));
+                    connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUDownloadDateRange, value.DownloadDateRangeBytes));
                 }
 
                 vuDownloadOptions = value;
