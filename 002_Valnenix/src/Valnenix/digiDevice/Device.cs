@@ -388,7 +388,7 @@ namespace Valnenix.digiDevice
             // Worked example: a 1000-byte file gives (999 / 256) + 1 = 4 progress steps, and a
             // 256-byte file gives exactly 1. An empty file (Length 0) gives (-1 / 256) + 1 = 1,
             // because integer division truncates toward zero.
-            int max = (file.Length - 1) / 256 + 1;
+            int max = (file.Length - 1) / Protocol.Memory.PageSize + 1;
             OnProgress(new FileProgressEventArgs(progress, max, 0));
 
             // The device answers with a list of block IDs, one byte per block. Each block holds
@@ -413,7 +413,7 @@ namespace Valnenix.digiDevice
                 // Only the bytes the file still needs are appended. The last chunk is cut short,
                 // so the padding in the device's final 256-byte answer never reaches the result.
                 // For example, with 1000 bytes the fourth read appends 1000 - 768 = 232 bytes.
-                content.Append(data, Math.Min(256, file.Length - content.Length));
+                content.Append(data, Math.Min(Protocol.Memory.PageSize, file.Length - content.Length));
 
                 // blocknr is a byte, so it has to be reset by hand at 0xFF. Incrementing past 0xFF
                 // would wrap to 0 but would not move j on to the next block ID.
@@ -429,7 +429,7 @@ namespace Valnenix.digiDevice
 
                 // The progress position is the number of chunks read so far, counted across blocks
                 // as chunk + block index * 256.
-                OnProgress(new FileProgressEventArgs(progress, max, (blocknr + j * 256)));
+                OnProgress(new FileProgressEventArgs(progress, max, blocknr + j * Protocol.Memory.BlockPageCount));
             } while (content.Length < file.Length);
 
             return content.ToBytes();
@@ -440,28 +440,28 @@ namespace Valnenix.digiDevice
             // Analysis files are read from chunk number 128 onward. The first chunk is read before
             // the loop because its byte 3 gives the number of further 128-byte units. The loop
             // then reuses this first answer as its first piece of content.
-            byte[] data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, 128));
+            byte[] data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, Protocol.Memory.AnalysisFilePageOffset));
             int file_block_count = data[3];
             // Worked example: data[3] = 5 gives (5 + 1) * 128 = 768 bytes. The smallest possible
             // length is 128 bytes, when data[3] is 0.
             int file_length = (file_block_count + 1) * 128;
 
             int progress = 0;
-            int max = (file_length - 1) / 256 + 1;
+            int max = (file_length - 1) / Protocol.Memory.PageSize + 1;
             OnProgress(new FileProgressEventArgs(progress, max, 0));
 
             ByteArray content = new ByteArray(0);
-            byte fileblocknr = 128;
+            byte fileblocknr = Protocol.Memory.AnalysisFilePageOffset;
             do
             {
                 // Each answer may carry up to 256 bytes, but only what is still missing up to
                 // file_length is kept.
-                content.Append(data, Math.Min(256, file_length - content.Length));
+                content.Append(data, Math.Min(Protocol.Memory.PageSize, file_length - content.Length));
 
                 // fileblocknr is a byte that starts at 128, so it reaches 255 after 127
                 // increments. After that it wraps to 0.
                 fileblocknr++;
-                OnProgress(new FileProgressEventArgs(progress, max, (int)(fileblocknr - 128)));
+                OnProgress(new FileProgressEventArgs(progress, max, fileblocknr - Protocol.Memory.AnalysisFilePageOffset));
 
                 // The length check comes after the append and before the next read. This way no
                 // read is sent once the file is complete, and the already-fetched first chunk is
@@ -513,10 +513,10 @@ namespace Valnenix.digiDevice
                 // Block count is length / 65536 + 1. This adds one block even when the length is
                 // an exact multiple of 65536: for example, 131072 bytes counts as 3 blocks. More
                 // than 127 blocks is refused outright, whatever the free space.
-                if ((long)stream.Length / 65536L + 1 > 127L) throw new FileSizeExceededException();
+                if (stream.Length / Protocol.Memory.BlockSize + 1 > Protocol.Memory.MaxBlocksPerFile) throw new FileSizeExceededException();
                 // The device must have enough free blocks for the whole file before FileCreate is
                 // sent. Otherwise MemoryFullException is thrown and nothing is created.
-                if ((long)stream.Length / 65536L + 1 > freeBlocks) throw new MemoryFullException(freeBlocks, stream.Length);
+                if (stream.Length / Protocol.Memory.BlockSize + 1 > freeBlocks) throw new MemoryFullException(freeBlocks, stream.Length);
 
                 // file.Length is what the device is told to reserve, but the bytes actually
                 // written are read from the file on disk by the stream.
@@ -532,7 +532,7 @@ namespace Valnenix.digiDevice
                 // max here is stream.Length / 256 + 1, which is computed differently from
                 // DownloadFile. A 512-byte file gives 3 progress steps, even though only 2 chunks
                 // are written.
-                int max = (int)(stream.Length / 256) + 1;
+                int max = (int)(stream.Length / Protocol.Memory.PageSize) + 1;
                 OnProgress(new FileProgressEventArgs(progress, max, 0));
 
                 BinaryReader reader = new BinaryReader(stream);
@@ -542,8 +542,8 @@ namespace Valnenix.digiDevice
                 byte j2 = 0;
                 do
                 {
-                    byte[] buffer = new byte[256];
-                    readcount = reader.Read(buffer, 0, 256);
+                    byte[] buffer = new byte[Protocol.Memory.PageSize];
+                    readcount = reader.Read(buffer, 0, Protocol.Memory.PageSize);
 
                     if (readcount == 0)
                     {
@@ -568,7 +568,7 @@ namespace Valnenix.digiDevice
                         j2++;
                     }
 
-                    OnProgress(new FileProgressEventArgs(progress, max, (j2 + j * 256)));
+                    OnProgress(new FileProgressEventArgs(progress, max, j2 + j * Protocol.Memory.BlockPageCount));
                 }
                 while (true);
 

@@ -135,7 +135,7 @@ namespace Valnenix.digiDevice
         public int Blocks
         {
             // Rounds up: 65536 gives 1 and 65537 gives 2. A length of 0 also gives 1.
-            get { return (this.Length - 1) / 65536 + 1; }
+            get { return (this.Length - 1) / Protocol.Memory.BlockSize + 1; }
         }
 
         /// <summary>
