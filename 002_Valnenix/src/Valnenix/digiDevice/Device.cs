@@ -396,40 +396,40 @@ namespace Valnenix.digiDevice
             byte[] data = connection.ExecuteCommand(Protocol.FileBlocks(file.FileID));
 
             // set max to file length
-            int progress_data_read_length = data.Length;
-            byte[] fileblocks = new byte[progress_data_read_length];
-            Array.Copy(data, fileblocks, progress_data_read_length);
+            int blockCount = data.Length;
+            byte[] fileblocks = new byte[blockCount];
+            Array.Copy(data, fileblocks, blockCount);
 
             // read the file from the device
             ByteArray content = new ByteArray(0);
-            byte blocknr = 0;
+            byte page = 0;
             int j = 0;
             // The do-while sends at least one read even when file.Length is 0. Each read is
             // indexed by (block ID, chunk number). After chunk 0xFF the index moves on to chunk 0
             // of the next block ID in fileblocks.
             do
             {
-                data = connection.ExecuteCommand(Protocol.FileRead(fileblocks[j], blocknr));
+                data = connection.ExecuteCommand(Protocol.FileRead(fileblocks[j], page));
                 // Only the bytes the file still needs are appended. The last chunk is cut short,
                 // so the padding in the device's final 256-byte answer never reaches the result.
                 // For example, with 1000 bytes the fourth read appends 1000 - 768 = 232 bytes.
                 content.Append(data, Math.Min(Protocol.Memory.PageSize, file.Length - content.Length));
 
-                // blocknr is a byte, so it has to be reset by hand at 0xFF. Incrementing past 0xFF
+                // page is a byte, so it has to be reset by hand at 0xFF. Incrementing past 0xFF
                 // would wrap to 0 but would not move j on to the next block ID.
-                if (blocknr == 0xFF)
+                if (page == 0xFF)
                 {
-                    blocknr = 0x00;
+                    page = 0x00;
                     j++;
                 }
                 else
                 {
-                    blocknr++;
+                    page++;
                 }
 
                 // The progress position is the number of chunks read so far, counted across blocks
                 // as chunk + block index * 256.
-                OnProgress(new FileProgressEventArgs(progress, max, blocknr + j * Protocol.Memory.BlockPageCount));
+                OnProgress(new FileProgressEventArgs(progress, max, page + j * Protocol.Memory.BlockPageCount));
             } while (content.Length < file.Length);
 
             return content.ToBytes();
@@ -451,24 +451,24 @@ namespace Valnenix.digiDevice
             OnProgress(new FileProgressEventArgs(progress, max, 0));
 
             ByteArray content = new ByteArray(0);
-            byte fileblocknr = Protocol.Memory.AnalysisFilePageOffset;
+            byte page = Protocol.Memory.AnalysisFilePageOffset;
             do
             {
                 // Each answer may carry up to 256 bytes, but only what is still missing up to
                 // file_length is kept.
                 content.Append(data, Math.Min(Protocol.Memory.PageSize, file_length - content.Length));
 
-                // fileblocknr is a byte that starts at 128, so it reaches 255 after 127
+                // page is a byte that starts at 128, so it reaches 255 after 127
                 // increments. After that it wraps to 0.
-                fileblocknr++;
-                OnProgress(new FileProgressEventArgs(progress, max, fileblocknr - Protocol.Memory.AnalysisFilePageOffset));
+                page++;
+                OnProgress(new FileProgressEventArgs(progress, max, page - Protocol.Memory.AnalysisFilePageOffset));
 
                 // The length check comes after the append and before the next read. This way no
                 // read is sent once the file is complete, and the already-fetched first chunk is
                 // never read a second time.
                 if (content.Length >= file_length) break;
 
-                data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, fileblocknr));
+                data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, page));
             }
             while (true);
 
@@ -521,9 +521,9 @@ namespace Valnenix.digiDevice
                 // file.Length is what the device is told to reserve, but the bytes actually
                 // written are read from the file on disk by the stream.
                 byte[] data = connection.ExecuteCommand(Protocol.FileCreate(type, file.Length, file.GetDeviceFileHeader()));
-                int progress_data_read_length = data.Length;
-                byte[] fileblocks = new byte[progress_data_read_length];
-                Array.Copy(data, fileblocks, progress_data_read_length);
+                int blockCount = data.Length;
+                byte[] fileblocks = new byte[blockCount];
+                Array.Copy(data, fileblocks, blockCount);
                 // The first block ID doubles as the file ID that is returned and later passed to
                 // FileType.
                 fileid = fileblocks[0];
@@ -539,7 +539,7 @@ namespace Valnenix.digiDevice
 
                 int readcount = 0;
                 int j = 0;
-                byte j2 = 0;
+                byte page = 0;
                 do
                 {
                     byte[] buffer = new byte[Protocol.Memory.PageSize];
@@ -554,21 +554,21 @@ namespace Valnenix.digiDevice
                     // short rather than padded with zeros.
                     Array.Resize(ref buffer, readcount);
 
-                    this.connection.ExecuteCommand(Protocol.FileWrite(fileblocks[j], j2, buffer));
+                    this.connection.ExecuteCommand(Protocol.FileWrite(fileblocks[j], page, buffer));
 
                     // Chunk numbering follows the same scheme as DownloadFile: 256 chunks per
                     // block ID, then the next entry in fileblocks.
-                    if (j2 == 0xFF)
+                    if (page == 0xFF)
                     {
-                        j2 = 0x00;
+                        page = 0x00;
                         j++;
                     }
                     else
                     {
-                        j2++;
+                        page++;
                     }
 
-                    OnProgress(new FileProgressEventArgs(progress, max, j2 + j * Protocol.Memory.BlockPageCount));
+                    OnProgress(new FileProgressEventArgs(progress, max, page + j * Protocol.Memory.BlockPageCount));
                 }
                 while (true);
 
