@@ -361,7 +361,7 @@ namespace Valnenix.digiDevice
                     }));
 
                     byte[] data = connection.ExecuteCommand(Protocol.LastDownloadsCount());
-                    int count = (int)ByteArray.ToUInt16(data, 0);
+                    int count = ByteArray.ToUInt16(data, 0);
                     // The count comes from the device, and entries are read one at a time by
                     // index. Registrations are fixed 14-byte ISO-8859-1 fields padded with
                     // trailing NUL characters, and the TimeReal follows at byte 14.
@@ -646,8 +646,7 @@ namespace Valnenix.digiDevice
         {
             get
             {
-                byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceStatus));
-                return data;
+                return connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceStatus));
             }
             set
             {
@@ -657,8 +656,7 @@ namespace Valnenix.digiDevice
 
         public byte[] CurrentStatus()
         {
-            byte[] data = connection.ExecuteCommand(Protocol.CurrentStatus());
-            return data;
+            return connection.ExecuteCommand(Protocol.CurrentStatus());
         }
 
         public WiFiAccessPoints WiFiAccessPoints
@@ -878,8 +876,8 @@ namespace Valnenix.digiDevice
                 // dropped silently.
                 try
                 {
-                    string[] l = line.Split(',');
-                    wifiScanData.Add(new WiFiScanInfo(Convert.ToByte(l[1]), Convert.ToByte(l[3]), l[4].Replace("\"", "")));
+                    string[] fields = line.Split(',');
+                    wifiScanData.Add(new WiFiScanInfo(Convert.ToByte(fields[1]), Convert.ToByte(fields[3]), fields[4].Replace("\"", "")));
                 }
                 catch { }
             }
