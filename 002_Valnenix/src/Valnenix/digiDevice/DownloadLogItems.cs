@@ -161,12 +161,12 @@ namespace Valnenix.digiDevice
 
         public IEnumerator<DownloadLogItem> GetEnumerator()
         {
-            return (IEnumerator<DownloadLogItem>)list.GetEnumerator();
+            return list.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)list.GetEnumerator();
+            return list.GetEnumerator();
         }
 
         public DownloadLogItem this[int index]

@@ -62,12 +62,12 @@ namespace Valnenix.digiDevice
 
         public IEnumerator<LastDownloadItem> GetEnumerator()
         {
-            return (IEnumerator<LastDownloadItem>)list.GetEnumerator();
+            return list.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)list.GetEnumerator();
+            return list.GetEnumerator();
         }
 
         public LastDownloadItem this[int index]

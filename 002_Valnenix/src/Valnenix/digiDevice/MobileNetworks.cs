@@ -106,12 +106,12 @@ namespace Valnenix.digiDevice
 
         public IEnumerator<MobileNetwork> GetEnumerator()
         {
-            return (IEnumerator<MobileNetwork>)list.GetEnumerator();
+            return list.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return (IEnumerator)list.GetEnumerator();
+            return list.GetEnumerator();
         }
 
         public byte SelectedNetwork
