@@ -27,14 +27,14 @@ namespace Valnenix.digiDevice
         {
             // Default ID for a new registration is the current count, so the first entry gets 0
             // and the next 1.
-            int callerId = list.Count; // When id not found on remove.
+            int id = list.Count; // When id not found on remove.
 
             listAdd(registration, lastDownload);
 
             foreach (LastDownloadItem item in list)
                 if (item.Registration == registration)
                 {
-                    callerId = item.ID;
+                    id = item.ID;
                     // Removing inside foreach is allowed only because the loop breaks right after,
                     // before the enumerator moves again.
                     list.Remove(item);
@@ -43,7 +43,7 @@ namespace Valnenix.digiDevice
                 }
 
             // An existing registration keeps its old ID and moves to the end of the list.
-            this.Add(new LastDownloadItem(callerId, registration, lastDownload));
+            this.Add(new LastDownloadItem(id, registration, lastDownload));
         }
 
         internal void Add(LastDownloadItem item)        // Readonly wrapper.
