@@ -388,10 +388,10 @@ namespace Valnenix.digiDevice
                 }
 
                 //'Get HID connections 
-                foreach (string path2 in ObveRix.Utilities.Hid.GetDevices(9835, 0x0D00))
+                foreach (string hidPath in ObveRix.Utilities.Hid.GetDevices(9835, 0x0D00))
                 {
-                    if (!connections.Contains(path2))
-                        AddConnection(ConnectionType.USBHid, path2);
+                    if (!connections.Contains(hidPath))
+                        AddConnection(ConnectionType.USBHid, hidPath);
                 }
             }
             finally
