@@ -409,21 +409,21 @@ namespace Valnenix.digiDevice
         {
             try
             {
-                //services lookup
+                //PnP entities lookup
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT DeviceID, Caption FROM Win32_PNPEntity"))
-                using (ManagementObjectCollection services = searcher.Get())
+                using (ManagementObjectCollection entities = searcher.Get())
                 {
                     //scratch
                     ArrayList list = new ArrayList();
 
                     //lookup
-                    foreach (ManagementObject service in services)
+                    foreach (ManagementObject entity in entities)
                     {
-                        using (service)
+                        using (entity)
                         {
                             // A null Caption or DeviceID matches as an empty string.
-                            if (Regex.IsMatch(Convert.ToString(service["Caption"]), caption) && Regex.IsMatch(Convert.ToString(service["DeviceID"]), deviceid))
-                                list.Add(service["Caption"].ToString());
+                            if (Regex.IsMatch(Convert.ToString(entity["Caption"]), caption) && Regex.IsMatch(Convert.ToString(entity["DeviceID"]), deviceid))
+                                list.Add(entity["Caption"].ToString());
                         }
                     }
                     // Sorting adds ports in a stable order from one scan to the next.
