@@ -201,7 +201,7 @@ namespace Valnenix.digiDevice
         {
             byte[] data = connection.ExecuteCommand(Protocol.FileInfo(fileID));
             // Only the low 4 bits of the first file-info byte hold the file type. A restore is
-            // started only from a file whose type is firmware.
+            // started only from a file whose type is UpgradeFirmware.
             if ((data[0] & 0xF) == (byte)Types.UpgradeFirmware)
             {
                 connection.ExecuteCommand(Protocol.Restore(fileID));
@@ -278,8 +278,8 @@ namespace Valnenix.digiDevice
                             // length at 1, TimeReal at 4, and 56 header bytes from 8.
                             DirectoryListItem item = new DirectoryListItem(
                                 file_id, data[0], ByteArray.ToUInt24(data, 1), ByteArray.ToTimeReal(data, 4), ByteArray.Subbyte(data, 8, 56));
-                            // Only driver-activity and workshop-technical files without the
-                            // archived status bit count towards requiresArchiving.
+                            // Only driver card and vehicle unit files without the archived
+                            // status bit count towards requiresArchiving.
                             if (((byte)item.Status & (byte)Status.Archived) != (byte)Status.Archived &&
                                 (item.Type == Types.DriverCard || item.Type == Types.VehicleUnit))
                                 requiresArchiving++;
@@ -492,8 +492,8 @@ namespace Valnenix.digiDevice
                 if (!firmware.IsUpgradeAllowed(this.Identity.SerialNumber))
                 {
                     // A firmware image that is not allowed as an upgrade, but is allowed as
-                    // portable for this serial number, is stored under the workshopCard type
-                    // instead of firmware.
+                    // portable for this serial number, is stored under the PortableFirmware
+                    // type instead of UpgradeFirmware.
                     if (firmware.IsPortableAllowed(this.Identity.SerialNumber))
                     {
                         type = Types.PortableFirmware;
