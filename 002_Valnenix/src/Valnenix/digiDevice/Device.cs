@@ -116,7 +116,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.identity == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x01));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceIdentity));
                     this.identity = new DeviceIdentity(data);
                 }
                 return this.identity;
@@ -164,7 +164,7 @@ namespace Valnenix.digiDevice
                             }
                         default:
                             {
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x06));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.LanguagesVersion));
                                 this.languagesVersion = new FirmwareVersion(data);
                                 break;
                             }
@@ -201,7 +201,7 @@ namespace Valnenix.digiDevice
         {
             byte[] data = connection.ExecuteCommand(Protocol.FileInfo(fileID));
             // Only the low 4 bits of the first file-info byte hold the file type. A restore is
-            // started only from a file whose type is firmware.
+            // started only from a file whose type is UpgradeFirmware.
             if ((data[0] & 0xF) == (byte)Types.UpgradeFirmware)
             {
                 connection.ExecuteCommand(Protocol.Restore(fileID));
@@ -278,8 +278,8 @@ namespace Valnenix.digiDevice
                             // length at 1, TimeReal at 4, and 56 header bytes from 8.
                             DirectoryListItem item = new DirectoryListItem(
                                 file_id, data[0], ByteArray.ToUInt24(data, 1), ByteArray.ToTimeReal(data, 4), ByteArray.Subbyte(data, 8, 56));
-                            // Only driver-activity and workshop-technical files without the
-                            // archived status bit count towards requiresArchiving.
+                            // Only driver card and vehicle unit files without the archived
+                            // status bit count towards requiresArchiving.
                             if (((byte)item.Status & (byte)Status.Archived) != (byte)Status.Archived &&
                                 (item.Type == Types.DriverCard || item.Type == Types.VehicleUnit))
                                 requiresArchiving++;
@@ -361,7 +361,7 @@ namespace Valnenix.digiDevice
                     }));
 
                     byte[] data = connection.ExecuteCommand(Protocol.LastDownloadsCount());
-                    int count = (int)ByteArray.ToUInt16(data, 0);
+                    int count = ByteArray.ToUInt16(data, 0);
                     // The count comes from the device, and entries are read one at a time by
                     // index. Registrations are fixed 14-byte ISO-8859-1 fields padded with
                     // trailing NUL characters, and the TimeReal follows at byte 14.
@@ -388,7 +388,7 @@ namespace Valnenix.digiDevice
             // Worked example: a 1000-byte file gives (999 / 256) + 1 = 4 progress steps, and a
             // 256-byte file gives exactly 1. An empty file (Length 0) gives (-1 / 256) + 1 = 1,
             // because integer division truncates toward zero.
-            int max = (file.Length - 1) / 256 + 1;
+            int max = (file.Length - 1) / Protocol.Memory.PageSize + 1;
             OnProgress(new FileProgressEventArgs(progress, max, 0));
 
             // The device answers with a list of block IDs, one byte per block. Each block holds
@@ -396,40 +396,40 @@ namespace Valnenix.digiDevice
             byte[] data = connection.ExecuteCommand(Protocol.FileBlocks(file.FileID));
 
             // set max to file length
-            int progress_data_read_length = data.Length;
-            byte[] fileblocks = new byte[progress_data_read_length];
-            Array.Copy(data, fileblocks, progress_data_read_length);
+            int blockCount = data.Length;
+            byte[] fileblocks = new byte[blockCount];
+            Array.Copy(data, fileblocks, blockCount);
 
             // read the file from the device
             ByteArray content = new ByteArray(0);
-            byte blocknr = 0;
+            byte page = 0;
             int j = 0;
             // The do-while sends at least one read even when file.Length is 0. Each read is
             // indexed by (block ID, chunk number). After chunk 0xFF the index moves on to chunk 0
             // of the next block ID in fileblocks.
             do
             {
-                data = connection.ExecuteCommand(Protocol.FileRead(fileblocks[j], blocknr));
+                data = connection.ExecuteCommand(Protocol.FileRead(fileblocks[j], page));
                 // Only the bytes the file still needs are appended. The last chunk is cut short,
                 // so the padding in the device's final 256-byte answer never reaches the result.
                 // For example, with 1000 bytes the fourth read appends 1000 - 768 = 232 bytes.
-                content.Append(data, Math.Min(256, file.Length - content.Length));
+                content.Append(data, Math.Min(Protocol.Memory.PageSize, file.Length - content.Length));
 
-                // blocknr is a byte, so it has to be reset by hand at 0xFF. Incrementing past 0xFF
+                // page is a byte, so it has to be reset by hand at 0xFF. Incrementing past 0xFF
                 // would wrap to 0 but would not move j on to the next block ID.
-                if (blocknr == 0xFF)
+                if (page == 0xFF)
                 {
-                    blocknr = 0x00;
+                    page = 0x00;
                     j++;
                 }
                 else
                 {
-                    blocknr++;
+                    page++;
                 }
 
                 // The progress position is the number of chunks read so far, counted across blocks
                 // as chunk + block index * 256.
-                OnProgress(new FileProgressEventArgs(progress, max, (blocknr + j * 256)));
+                OnProgress(new FileProgressEventArgs(progress, max, page + j * Protocol.Memory.BlockPageCount));
             } while (content.Length < file.Length);
 
             return content.ToBytes();
@@ -440,35 +440,35 @@ namespace Valnenix.digiDevice
             // Analysis files are read from chunk number 128 onward. The first chunk is read before
             // the loop because its byte 3 gives the number of further 128-byte units. The loop
             // then reuses this first answer as its first piece of content.
-            byte[] data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, 128));
+            byte[] data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, Protocol.Memory.AnalysisFilePageOffset));
             int file_block_count = data[3];
             // Worked example: data[3] = 5 gives (5 + 1) * 128 = 768 bytes. The smallest possible
             // length is 128 bytes, when data[3] is 0.
             int file_length = (file_block_count + 1) * 128;
 
             int progress = 0;
-            int max = (file_length - 1) / 256 + 1;
+            int max = (file_length - 1) / Protocol.Memory.PageSize + 1;
             OnProgress(new FileProgressEventArgs(progress, max, 0));
 
             ByteArray content = new ByteArray(0);
-            byte fileblocknr = 128;
+            byte page = Protocol.Memory.AnalysisFilePageOffset;
             do
             {
                 // Each answer may carry up to 256 bytes, but only what is still missing up to
                 // file_length is kept.
-                content.Append(data, Math.Min(256, file_length - content.Length));
+                content.Append(data, Math.Min(Protocol.Memory.PageSize, file_length - content.Length));
 
-                // fileblocknr is a byte that starts at 128, so it reaches 255 after 127
+                // page is a byte that starts at 128, so it reaches 255 after 127
                 // increments. After that it wraps to 0.
-                fileblocknr++;
-                OnProgress(new FileProgressEventArgs(progress, max, (int)(fileblocknr - 128)));
+                page++;
+                OnProgress(new FileProgressEventArgs(progress, max, page - Protocol.Memory.AnalysisFilePageOffset));
 
                 // The length check comes after the append and before the next read. This way no
                 // read is sent once the file is complete, and the already-fetched first chunk is
                 // never read a second time.
                 if (content.Length >= file_length) break;
 
-                data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, fileblocknr));
+                data = connection.ExecuteCommand(Protocol.FileRead(file.FileID, page));
             }
             while (true);
 
@@ -492,8 +492,8 @@ namespace Valnenix.digiDevice
                 if (!firmware.IsUpgradeAllowed(this.Identity.SerialNumber))
                 {
                     // A firmware image that is not allowed as an upgrade, but is allowed as
-                    // portable for this serial number, is stored under the workshopCard type
-                    // instead of firmware.
+                    // portable for this serial number, is stored under the PortableFirmware
+                    // type instead of UpgradeFirmware.
                     if (firmware.IsPortableAllowed(this.Identity.SerialNumber))
                     {
                         type = Types.PortableFirmware;
@@ -513,17 +513,17 @@ namespace Valnenix.digiDevice
                 // Block count is length / 65536 + 1. This adds one block even when the length is
                 // an exact multiple of 65536: for example, 131072 bytes counts as 3 blocks. More
                 // than 127 blocks is refused outright, whatever the free space.
-                if ((long)stream.Length / 65536L + 1 > 127L) throw new FileSizeExceededException();
+                if (stream.Length / Protocol.Memory.BlockSize + 1 > Protocol.Memory.MaxBlocksPerFile) throw new FileSizeExceededException();
                 // The device must have enough free blocks for the whole file before FileCreate is
                 // sent. Otherwise MemoryFullException is thrown and nothing is created.
-                if ((long)stream.Length / 65536L + 1 > freeBlocks) throw new MemoryFullException(freeBlocks, stream.Length);
+                if (stream.Length / Protocol.Memory.BlockSize + 1 > freeBlocks) throw new MemoryFullException(freeBlocks, stream.Length);
 
                 // file.Length is what the device is told to reserve, but the bytes actually
                 // written are read from the file on disk by the stream.
                 byte[] data = connection.ExecuteCommand(Protocol.FileCreate(type, file.Length, file.GetDeviceFileHeader()));
-                int progress_data_read_length = data.Length;
-                byte[] fileblocks = new byte[progress_data_read_length];
-                Array.Copy(data, fileblocks, progress_data_read_length);
+                int blockCount = data.Length;
+                byte[] fileblocks = new byte[blockCount];
+                Array.Copy(data, fileblocks, blockCount);
                 // The first block ID doubles as the file ID that is returned and later passed to
                 // FileType.
                 fileid = fileblocks[0];
@@ -532,18 +532,18 @@ namespace Valnenix.digiDevice
                 // max here is stream.Length / 256 + 1, which is computed differently from
                 // DownloadFile. A 512-byte file gives 3 progress steps, even though only 2 chunks
                 // are written.
-                int max = (int)(stream.Length / 256) + 1;
+                int max = (int)(stream.Length / Protocol.Memory.PageSize) + 1;
                 OnProgress(new FileProgressEventArgs(progress, max, 0));
 
                 BinaryReader reader = new BinaryReader(stream);
 
                 int readcount = 0;
                 int j = 0;
-                byte j2 = 0;
+                byte page = 0;
                 do
                 {
-                    byte[] buffer = new byte[256];
-                    readcount = reader.Read(buffer, 0, 256);
+                    byte[] buffer = new byte[Protocol.Memory.PageSize];
+                    readcount = reader.Read(buffer, 0, Protocol.Memory.PageSize);
 
                     if (readcount == 0)
                     {
@@ -554,21 +554,21 @@ namespace Valnenix.digiDevice
                     // short rather than padded with zeros.
                     Array.Resize(ref buffer, readcount);
 
-                    this.connection.ExecuteCommand(Protocol.FileWrite(fileblocks[j], j2, buffer));
+                    this.connection.ExecuteCommand(Protocol.FileWrite(fileblocks[j], page, buffer));
 
                     // Chunk numbering follows the same scheme as DownloadFile: 256 chunks per
                     // block ID, then the next entry in fileblocks.
-                    if (j2 == 0xFF)
+                    if (page == 0xFF)
                     {
-                        j2 = 0x00;
+                        page = 0x00;
                         j++;
                     }
                     else
                     {
-                        j2++;
+                        page++;
                     }
 
-                    OnProgress(new FileProgressEventArgs(progress, max, (j2 + j * 256)));
+                    OnProgress(new FileProgressEventArgs(progress, max, page + j * Protocol.Memory.BlockPageCount));
                 }
                 while (true);
 
@@ -625,7 +625,7 @@ namespace Valnenix.digiDevice
             {
                 if (this.deviceConfiguration == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x02));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceConfiguration));
                     this.deviceConfiguration = new DeviceConfiguration(data);
                 }
                 return this.deviceConfiguration;
@@ -634,7 +634,7 @@ namespace Valnenix.digiDevice
             {
                 // The value is cached only after the write has returned. A failed write leaves the
                 // earlier cached value in place.
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x02, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.DeviceConfiguration, value.ToBytes()));
                 this.deviceConfiguration = value;
             }
         }
@@ -646,19 +646,17 @@ namespace Valnenix.digiDevice
         {
             get
             {
-                byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x03));
-                return data;
+                return connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceStatus));
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x03, value));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.DeviceStatus, value));
             }
         }
 
         public byte[] CurrentStatus()
         {
-            byte[] data = connection.ExecuteCommand(Protocol.CurrentStatus());
-            return data;
+            return connection.ExecuteCommand(Protocol.CurrentStatus());
         }
 
         public WiFiAccessPoints WiFiAccessPoints
@@ -674,10 +672,10 @@ namespace Valnenix.digiDevice
                             // Each Wi-Fi slot spreads over four parallel configuration tables, all
                             // sharing the same position: Wi-Fi 0x74, LAN 0x72, server 0x71 and
                             // proxy 0x73.
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x74, position, wifi.ToBytes()));
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x72, position, lan.ToBytes()));
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x71, position, server.ToBytes()));
-                            connection.ExecuteCommand(Protocol.ConfigWrite(0x73, position, proxy.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.WiFi, position, wifi.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.LAN, position, lan.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.Server, position, server.ToBytes()));
+                            connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.Proxy, position, proxy.ToBytes()));
                         }),
                         // doClear
                         new WiFiAccessPointsClear(delegate()
@@ -686,13 +684,13 @@ namespace Valnenix.digiDevice
                             // and proxy tables are left as they are.
                             for (byte i = 0; i < 10; i++)
                             {
-                                connection.ExecuteCommand(Protocol.ConfigWrite(0x74, i, new WiFiConnection().ToBytes()));
+                                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.IndexedSections.WiFi, i, new WiFiConnection().ToBytes()));
                             }
                         }),
                         // doInsertAt
                         new WiFiAccessPointsInsertAt(delegate(byte position)
                         {
-                            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x74, position));
+                            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.WiFi, position));
                             WiFiConnection wifi = new WiFiConnection(data);
 
                             // The other three tables are read only for a slot that holds a valid
@@ -700,13 +698,13 @@ namespace Valnenix.digiDevice
                             // reads.
                             if (this.wifiAccessPoints.IsValid(wifi))
                             {
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x72, position));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.LAN, position));
                                 LANConnection lan = new LANConnection(data);
 
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x71, position));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.Server, position));
                                 ServerConfiguration server = new ServerConfiguration(data);
 
-                                data = connection.ExecuteCommand(Protocol.ConfigRead(0x73, position));
+                                data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.IndexedSections.Proxy, position));
                                 ProxyServer proxy = new ProxyServer(data);
 
                                 this.wifiAccessPoints.InsertAt(position, wifi, lan, server, proxy);
@@ -728,14 +726,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.lanConnection == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x41));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.LANConnection));
                     this.lanConnection = new LANConnection(data);
                 }
                 return this.lanConnection;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x41, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.LANConnection, value.ToBytes()));
                 this.lanConnection = value;
             }
         }
@@ -746,14 +744,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.mobileNetwork == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x43));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.MobileNetworks));
                     this.mobileNetwork = new MobileNetwork(data);
                 }
                 return this.mobileNetwork;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x43, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.MobileNetworks, value.ToBytes()));
                 this.mobileNetwork = value;
                 // Slot 0x43 is also the first of MobileNetworks, so that list is read again.
                 this.mobileNetworks = null;
@@ -766,14 +764,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.mobileNetworks == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x42));
-                    MobileNetworks networks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(0x42, d)); }));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.Modem));
+                    MobileNetworks networks = new MobileNetworks(data, new SetConfiguration(delegate(byte[] d) { connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.Modem, d)); }));
 
                     // Mobile networks sit in 12 consecutive slots starting at 0x43, so the single
                     // MobileNetwork property shares slot 0 with this list.
                     for (byte i = 0; i < 12; i++)
                     {
-                        data = connection.ExecuteCommand(Protocol.ConfigRead((byte)(0x43 + i)));
+                        data = connection.ExecuteCommand(Protocol.ConfigRead((byte)(Protocol.ConfigSections.MobileNetworks + i)));
                         networks.Add(new MobileNetwork(data));
                     }
                     // Cached only once all 12 slots were read, as the download log.
@@ -792,7 +790,7 @@ namespace Valnenix.digiDevice
                     // entries past the twelfth are not written.
                     if (index == 12)
                         break;
-                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), network.ToBytes()));
+                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(Protocol.ConfigSections.MobileNetworks + index), network.ToBytes()));
                     index++;
                 }
 
@@ -800,7 +798,7 @@ namespace Valnenix.digiDevice
                 // removed from the list are also removed on the device.
                 while (index < 12)
                 {
-                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(0x43 + index), new byte[96]));
+                    connection.ExecuteCommand(Protocol.ConfigWrite((byte)(Protocol.ConfigSections.MobileNetworks + index), new byte[96]));
                     index++;
                 }
                 this.mobileNetworks = null;
@@ -810,7 +808,7 @@ namespace Valnenix.digiDevice
 
         public MobileNetworkInfo MobileNetworkInfo()
         {
-            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x70));
+            byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.MobileNetworkInfo));
             return new MobileNetworkInfo(data);
         }
 
@@ -820,14 +818,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.proxyServer == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x4F));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.ProxyServer));
                     this.proxyServer = new ProxyServer(data);
                 }
                 return this.proxyServer;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x4F, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.ProxyServer, value.ToBytes()));
                 this.proxyServer = value;
             }
         }
@@ -838,14 +836,14 @@ namespace Valnenix.digiDevice
             {
                 if (this.serverConfiguration == null)
                 {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x40));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.ServerConfiguration));
                     this.serverConfiguration = new ServerConfiguration(data);
                 }
                 return this.serverConfiguration;
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x40, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.ServerConfiguration, value.ToBytes()));
                 this.serverConfiguration = value;
             }
         }
@@ -878,8 +876,8 @@ namespace Valnenix.digiDevice
                 // dropped silently.
                 try
                 {
-                    string[] l = line.Split(',');
-                    wifiScanData.Add(new WiFiScanInfo(Convert.ToByte(l[1]), Convert.ToByte(l[3]), l[4].Replace("\"", "")));
+                    string[] fields = line.Split(',');
+                    wifiScanData.Add(new WiFiScanInfo(Convert.ToByte(fields[1]), Convert.ToByte(fields[3]), fields[4].Replace("\"", "")));
                 }
                 catch { }
             }
@@ -895,23 +893,23 @@ namespace Valnenix.digiDevice
                 {
                     VUDownloadOptions options = new VUDownloadOptions();
 
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x10));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VULatest));
                     options.LatestBytes = data;
 
-                    data = connection.ExecuteCommand(Protocol.ConfigRead(0x11));
+                    data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUAll));
                     options.AllBytes = data;
 
-                    data = connection.ExecuteCommand(Protocol.ConfigRead(0x12));
+                    data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUCustom));
                     options.CustomBytes = data;
 
-                    data = connection.ExecuteCommand(Protocol.ConfigRead(0x13));
+                    data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUTechnical));
                     options.Technical = data;
 
                     // Slot 0x14 is read and written only when the device supports date ranges.
                     // Otherwise DownloadDateRangeBytes keeps its default value.
                     if (IsFeatureSupported(Feature.VUDownloadDateRange))
                     {
-                        data = connection.ExecuteCommand(Protocol.ConfigRead(0x14));
+                        data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.VUDownloadDateRange));
                         options.DownloadDateRangeBytes = data;
                     }
 
@@ -922,13 +920,13 @@ namespace Valnenix.digiDevice
             }
             set
             {
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x10, value.LatestBytes));
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x11, value.AllBytes));
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x12, value.CustomBytes));
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x13, value.Technical));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VULatest, value.LatestBytes));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUAll, value.AllBytes));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUCustom, value.CustomBytes));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUTechnical, value.Technical));
                 if (IsFeatureSupported(Feature.VUDownloadDateRange))
                 {
-                    connection.ExecuteCommand(Protocol.ConfigWrite(0x14, value.DownloadDateRangeBytes));
+                    connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.VUDownloadDateRange, value.DownloadDateRangeBytes));
                 }
 
                 vuDownloadOptions = value;
