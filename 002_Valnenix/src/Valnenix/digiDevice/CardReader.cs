@@ -175,7 +175,7 @@ namespace Valnenix.digiDevice
                     identity = new CardReaderIdentity(
                         ObveRix.Utilities.Hid.SerialNumberString(connection.ConnectionPath),
                         delegate() {
-                            return connection.ExecuteCommand(Protocol.ConfigRead(0x01));
+                            return connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceIdentity));
                         }
                     );
                 }
@@ -218,7 +218,7 @@ namespace Valnenix.digiDevice
                     // Identity again.
                     if (deviceType == DeviceTypes.digicard) return null;
 
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x06));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.LanguagesVersion));
                     languagesVersion = new FirmwareVersion(data);
                 }
                 return languagesVersion;
@@ -243,7 +243,7 @@ namespace Valnenix.digiDevice
         {
             get {
                 if (deviceConfiguration == null) {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x02));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceConfiguration));
                     deviceConfiguration = new DeviceConfiguration(data);
                 }
                 return deviceConfiguration;
@@ -251,7 +251,7 @@ namespace Valnenix.digiDevice
             set {
                 // The device is written before the cache is updated, so a failed write keeps the
                 // previous cached value.
-                connection.ExecuteCommand(Protocol.ConfigWrite(0x02, value.ToBytes()));
+                connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.DeviceConfiguration, value.ToBytes()));
                 deviceConfiguration = value;
             }
         }
@@ -260,11 +260,11 @@ namespace Valnenix.digiDevice
         {
             get {
                 if (languages == null) {
-                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(0x05));
+                    byte[] data = connection.ExecuteCommand(Protocol.ConfigRead(Protocol.ConfigSections.DeviceLanguages));
                     // The delegate lets Languages write its changes straight back to configuration
                     // slot 0x05.
                     languages = new Languages(data, delegate(byte[] configData) {
-                                                         connection.ExecuteCommand(Protocol.ConfigWrite(0x05, configData));
+                                                         connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.DeviceLanguages, configData));
                                     });
                 }
                 return languages;
@@ -307,7 +307,7 @@ namespace Valnenix.digiDevice
                     UploadFile(fs);
 
                     // save language dll
-                    connection.ExecuteCommand(Protocol.ConfigWrite(0x06, new byte[] { type, index, 0x20 }));
+                    connection.ExecuteCommand(Protocol.ConfigWrite(Protocol.ConfigSections.LanguagesVersion, new byte[] { type, index, 0x20 }));
 
                     // clear firmware version
                     languagesVersion = null;
