@@ -44,7 +44,7 @@ namespace Valnenix.digiDevice
             switch (instruction)
             { 
                 // case CMD_GET_VERSION
-                case 0xAA:
+                case Protocol.Instructions.Acknowledge.Ask:
                      // A missing reader is reported as a timeout after 1 s, so the polling worker
                      // retries at that pace instead of ending the session.
                      if (!smartCard.IsAvailable())
@@ -56,12 +56,12 @@ namespace Valnenix.digiDevice
                         return new byte[] { };                
 
                 // case CMD_GET_STATUS
-                case 0x47: 
+                case Protocol.Instructions.Card.IsCardInserted: 
                      // A single byte: the inserted-card state converted through Bit.
                      return new byte[] { (byte)(Bit)smartCard.IsCardInserted() };
 
                 // case CMD_TRANSMIT
-                case 0x4C: 
+                case Protocol.Instructions.Card.Command: 
                     if (!smartCard.IsConnected())
                         smartCard.Connect();
 
@@ -71,7 +71,7 @@ namespace Valnenix.digiDevice
                     return smartCard.Transmit(command);
 
                 // case CMD_RESET_DONE
-                case 0x40:
+                case Protocol.Instructions.Card.Reset:
                     if (!smartCard.IsConnected())
                         smartCard.Connect();
 
