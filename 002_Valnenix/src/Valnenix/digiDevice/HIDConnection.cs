@@ -146,7 +146,7 @@ namespace Valnenix.digiDevice
 
                 Array.Copy(chunk, 2, received, insertPos, chunkSize);
 
-                if (received[0] == 0x55)
+                if (received[0] == Protocol.Packet.Header)
                 {
                     insertPos += chunkSize;
 
