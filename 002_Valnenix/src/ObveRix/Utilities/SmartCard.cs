@@ -120,7 +120,7 @@ namespace ObveRix.Utilities
                     lastError = SCardListReaders(tempContext, "", mszReaders, ref pcchReaders);
                     if (lastError == 0)
                         foreach (string reader in mszReaders.Split('\0'))
-                            if (reader.TrimEnd(new char[] { }).Length > 0)
+                            if (reader.TrimEnd().Length > 0)
                                 readerList.Add(reader);
                 }
                 readers = (string[])readerList.ToArray(typeof(string));
