@@ -89,8 +89,8 @@ namespace Valnenix.digiDevice
                 {
                     // Only the common header is read from LParam, because the full structure
                     // depends on the device type.
-                    DEV_BROADCAST_HDR devType = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(e.Message.LParam, typeof(DEV_BROADCAST_HDR));
-                    switch (devType.dbch_devicetype)
+                    DEV_BROADCAST_HDR header = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(e.Message.LParam, typeof(DEV_BROADCAST_HDR));
+                    switch (header.dbch_devicetype)
                     {
                         case DBT_DEVTYP_OEM:
                         case DBT_DEVTYP_DEVNODE:
@@ -104,8 +104,8 @@ namespace Valnenix.digiDevice
                 }
                 else if (e.Message.WParam.ToInt32() == DBT_DEVICEREMOVECOMPLETE)
                 {
-                    DEV_BROADCAST_HDR devType = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(e.Message.LParam, typeof(DEV_BROADCAST_HDR));
-                    switch (devType.dbch_devicetype)
+                    DEV_BROADCAST_HDR header = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(e.Message.LParam, typeof(DEV_BROADCAST_HDR));
+                    switch (header.dbch_devicetype)
                     {
                         case DBT_DEVTYP_OEM:
                         case DBT_DEVTYP_DEVNODE:
