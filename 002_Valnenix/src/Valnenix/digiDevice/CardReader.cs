@@ -414,7 +414,7 @@ namespace Valnenix.digiDevice
                 card.ATR();
                 card.SelectDFTachograph();
                 // Any failure, such as no tachograph application or a card pulled mid-read, is
-                // reported as Unknown rather than thrown.
+                // reported as Reserved rather than thrown.
                 return card.GetTachographCardType();
             } catch {
                 // no information available
