@@ -17,7 +17,6 @@ using ObveRix.Utilities;
 using Companion.Utilities;
 using FileDialogExtenders;
 using Companion.Properties;
-using Bit = Valnenix.System.Bit;
 using Settings = Companion.Properties.Settings;
 
 namespace Companion
@@ -225,7 +224,7 @@ namespace Companion
 		{
 			if (e.UserState is string)
 			{
-				this.labelDriverCardReading.Text = (string)(e.UserState);
+				this.labelDriverCardReading.Text = (string)e.UserState;
 				this.panelCardProgress.Visible = e.ProgressPercentage >= 0;
                 this.panelCardProgress.Percent = Math.Max(0, e.ProgressPercentage);
                 this.linkShowInFolder.Visible = false;
@@ -412,13 +411,13 @@ namespace Companion
 			DeviceConfiguration deviceConfiguration = this.cardReader.DeviceConfiguration;
 			if (this.comboTimeOffset.SelectedIndex != -1)
 				deviceConfiguration.TimeZone = Convert.ToSByte(this.comboTimeOffset.SelectedValue);
-			deviceConfiguration.POAIsBreak = (Bit)this.checkBoxPOAAsBreak.Checked;
+			deviceConfiguration.POAIsBreak = this.checkBoxPOAAsBreak.Checked;
 			int options = (int)deviceConfiguration.ShowOptions;
 			options = this.checkBoxAnalysisInfringements.Checked ? options | 0x01 : options & ~0x01;
 			options = this.checkBoxAnalysisSummaries.Checked ? options | 0x02 : options & ~0x02;
 			options = this.checkBoxAnalysisInformation.Checked ? options | 0x04 : options & ~0x04;
 			options = this.checkBoxAnalysisLatest.Checked ? options | 0x08 : options & ~0x08;
-			deviceConfiguration.ShowOptions = (ShowOptions)(byte)options;
+			deviceConfiguration.ShowOptions = (ShowOptions)options;
 
 			this.cardReader.DeviceConfiguration = deviceConfiguration;
 		}
