@@ -112,15 +112,15 @@ namespace Companion
 			this.labelCardReaderName.Text = Resources.CardReaderMissing;
 			this.labelFirmware.Text = "";
 
-            BindingList<KeyValuePair<int, string>> list = new BindingList<KeyValuePair<int, string>>();
+            BindingList<KeyValuePair<int, string>> timeOffsets = new BindingList<KeyValuePair<int, string>>();
             TimeSpan span = new TimeSpan(-14, 0, 0);
             do
             {
                 string name = string.Format("{0:+00;-00;00}:{1:00;00}", span.Hours, span.Minutes);
-                list.Add(new KeyValuePair<int, string>((int)(span.TotalMinutes / 30), name));
+                timeOffsets.Add(new KeyValuePair<int, string>((int)(span.TotalMinutes / 30), name));
                 span += new TimeSpan(0, 30, 0);
             } while (span.TotalHours < 13);
-			this.comboTimeOffset.DataSource = list;
+			this.comboTimeOffset.DataSource = timeOffsets;
 			this.comboTimeOffset.ValueMember= "Key";
 			this.comboTimeOffset.DisplayMember = "Value";
 
