@@ -169,7 +169,7 @@ namespace Companion
             {
                 // Reset so that a reconnect seen in an earlier wait does not count.
                 reconnected = false;
-                DateTime dt = DateTime.Now.AddSeconds(60);
+                DateTime deadline = DateTime.Now.AddSeconds(60);
                 DeviceManager.CardReaders.CardReaderConnected += CardReaders_CardReaderReconnected;
                 do
                 {
@@ -179,7 +179,7 @@ namespace Companion
                     }
                     Application.DoEvents();
                     Thread.Sleep(100);
-                } while (DateTime.Now <= dt);
+                } while (DateTime.Now <= deadline);
                 throw new ApplicationException(Resources.RestartTimeout);
             }
             finally
