@@ -30,8 +30,7 @@ namespace Companion
         private void construct(int index)
         {
             // Filter indexes are 1-based, so index 1 (European .ddd) passes 0 to GetFileName.
-            string fileName = tachoFile.GetFileName(downloadDate, index - 1);
-            FileDlgFileName = fileName;
+            FileDlgFileName = tachoFile.GetFileName(downloadDate, index - 1);
         }
 
         /// <summary>
