@@ -17,7 +17,6 @@ using ObveRix.Utilities;
 using Companion.Utilities;
 using FileDialogExtenders;
 using Companion.Properties;
-using Bit = Valnenix.System.Bit;
 using Settings = Companion.Properties.Settings;
 
 namespace Companion
@@ -113,15 +112,15 @@ namespace Companion
 			this.labelCardReaderName.Text = Resources.CardReaderMissing;
 			this.labelFirmware.Text = "";
 
-            BindingList<KeyValuePair<int, string>> list = new BindingList<KeyValuePair<int, string>>();
+            BindingList<KeyValuePair<int, string>> timeOffsets = new BindingList<KeyValuePair<int, string>>();
             TimeSpan span = new TimeSpan(-14, 0, 0);
             do
             {
                 string name = string.Format("{0:+00;-00;00}:{1:00;00}", span.Hours, span.Minutes);
-                list.Add(new KeyValuePair<int, string>((int)(span.TotalMinutes / 30), name));
+                timeOffsets.Add(new KeyValuePair<int, string>((int)(span.TotalMinutes / 30), name));
                 span += new TimeSpan(0, 30, 0);
             } while (span.TotalHours < 13);
-			this.comboTimeOffset.DataSource = list;
+			this.comboTimeOffset.DataSource = timeOffsets;
 			this.comboTimeOffset.ValueMember= "Key";
 			this.comboTimeOffset.DisplayMember = "Value";
 
@@ -225,7 +224,7 @@ namespace Companion
 		{
 			if (e.UserState is string)
 			{
-				this.labelDriverCardReading.Text = (string)(e.UserState);
+				this.labelDriverCardReading.Text = (string)e.UserState;
 				this.panelCardProgress.Visible = e.ProgressPercentage >= 0;
                 this.panelCardProgress.Percent = Math.Max(0, e.ProgressPercentage);
                 this.linkShowInFolder.Visible = false;
@@ -412,13 +411,13 @@ namespace Companion
 			DeviceConfiguration deviceConfiguration = this.cardReader.DeviceConfiguration;
 			if (this.comboTimeOffset.SelectedIndex != -1)
 				deviceConfiguration.TimeZone = Convert.ToSByte(this.comboTimeOffset.SelectedValue);
-			deviceConfiguration.POAIsBreak = (Bit)this.checkBoxPOAAsBreak.Checked;
+			deviceConfiguration.POAIsBreak = this.checkBoxPOAAsBreak.Checked;
 			int options = (int)deviceConfiguration.ShowOptions;
 			options = this.checkBoxAnalysisInfringements.Checked ? options | 0x01 : options & ~0x01;
 			options = this.checkBoxAnalysisSummaries.Checked ? options | 0x02 : options & ~0x02;
 			options = this.checkBoxAnalysisInformation.Checked ? options | 0x04 : options & ~0x04;
 			options = this.checkBoxAnalysisLatest.Checked ? options | 0x08 : options & ~0x08;
-			deviceConfiguration.ShowOptions = (ShowOptions)(byte)options;
+			deviceConfiguration.ShowOptions = (ShowOptions)options;
 
 			this.cardReader.DeviceConfiguration = deviceConfiguration;
 		}
